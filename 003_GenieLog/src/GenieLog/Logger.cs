@@ -15,13 +15,23 @@ namespace GenieLog
 {
 	/// <summary>
 	/// Represents the desired log designation of the log entry.
+	/// The connectors name the same designations in their own words; each is another name for
+	/// the value of the same meaning.
 	/// </summary>
-	public enum LogActionStatus { Begin, End, None }
+	public enum LogActionStatus { Begin, End, None, Error,
+		Blank = None, Completed = End,
+		BEG = Begin, END = End, ERR = Error,
+		request = Begin, success = End, failure = Error }
 
 	/// <summary>
 	/// Represents the severity of the entry to be logged.
+	/// The connectors name the same severities in their own words; each is another name for the
+	/// value of the same meaning, so the short name and the MinLogLevel filter hold for them too.
 	/// </summary>
-	public enum LogActionType { Debug, Info, Warning, Error, Exception }
+	public enum LogActionType { Debug, Info, Warning, Error, Exception,
+		Blank = Info, ErrorOccurred = Error,
+		CONSOLE = Info, ERROR_MESSAGE = Error,
+		transaction = Info, connection = Error }
 
 	/// <summary>
 	/// Represents the three letter identifier of the log entry.
