@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Xml;
 
 namespace GartaZo
 {
@@ -103,6 +105,63 @@ namespace GartaZo
 				new APIParam("sharePath",path)
 			};
 			Transport.ExecuteCommand(APICommands.REMOVE_HOSTED_ITEM, parms, accountLogin);
+		}
+
+		/// <summary>
+		/// After a rename: the last segment of the path becomes the new name.
+		/// </summary>
+		protected void SetName(string newName)
+		{
+			path = path.Substring(0, path.TrimEnd('/').LastIndexOf('/') + 1) + newName;
+			name = newName;
+		}
+
+		/// <summary>
+		/// Returns every metadata entry of the item, in the order they were first set.
+		/// </summary>
+		public MetadataInfo[] GetMetadata()
+		{
+			APIParam[] parms = new APIParam[] {
+				new APIParam("path", path)
+			};
+			XmlDocument retDoc = Transport.ExecuteCommand(APICommands.GET_METADATA, parms, accountLogin);
+			List<MetadataInfo> metadataInfos = new List<MetadataInfo>();
+			foreach (XmlNode node in retDoc.SelectNodes("Response/Metadata/MetadataInfo"))
+				metadataInfos.Add(new MetadataInfo(node));
+			return metadataInfos.ToArray();
+		}
+
+		/// <summary>
+		/// Sets each entry's value under its type, replacing a value already held for that type;
+		/// other types are kept. Each entry is sent as "type:value".
+		/// </summary>
+		public void SetMetadata(MetadataInfo[] metadataInfos)
+		{
+			List<APIParam> parms = new List<APIParam>();
+			parms.Add(new APIParam("path", path));
+			foreach (MetadataInfo metadataInfo in metadataInfos)
+				parms.Add(new APIParam("metadata", metadataInfo.Type + ":" + metadataInfo.Value));
+			Transport.ExecuteCommand(APICommands.SET_METADATA, parms.ToArray(), accountLogin);
+		}
+
+		/// <summary>
+		/// Deletes the entries of the given types.
+		/// </summary>
+		public void DeleteMetadata(string[] types)
+		{
+			List<APIParam> parms = new List<APIParam>();
+			parms.Add(new APIParam("path", path));
+			foreach (string type in types)
+				parms.Add(new APIParam("metadata", type));
+			Transport.ExecuteCommand(APICommands.DELETE_METADATA, parms.ToArray(), accountLogin);
+		}
+
+		public void DeleteAllMetadata()
+		{
+			APIParam[] parms = new APIParam[] {
+				new APIParam("path", path)
+			};
+			Transport.ExecuteCommand(APICommands.DELETE_ALL_METADATA, parms, accountLogin);
 		}
 	}
 }

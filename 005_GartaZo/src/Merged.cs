@@ -326,8 +326,9 @@ namespace GartaZo
                 else
                 {
                     // i is used only to count chunks. Each call sends the bytes starting at
-                    // _Offset, and _Offset advances as bytes are written.
-                    for (int i = initialChunkNumber; i < chunkCount; i++)
+                    // _Offset, and _Offset advances as bytes are written. The probe byte shifts
+                    // the chunks by one, so the loop also ends once _Offset reaches the end.
+                    for (int i = initialChunkNumber; i < chunkCount && _Offset < inputStream.Length; i++)
                     {
                         if (!_isNoError) //if previous attempt is not succesfull dont even continue
                         {
@@ -821,8 +822,8 @@ namespace GartaZo
             //CREATE DESTINATION PATHS
             string[] commomPathRoot = null;
             // The key is split on '\\', and the root is every segment except the last, joined with
-            // '/'. For example, "C:\\a\\b.txt" gives "C:/a/". Its length then strips the folder
-            // from the key in PerformUpload.
+            // '/'. For example, "C:\\a\\b.txt" gives "C:/a/", and "b.txt" gives "". Its length then
+            // strips the folder from the key in PerformUpload.
             string[] filePathFolders = key.Split('\\');
             if (commomPathRoot == null)
             {
@@ -834,7 +835,7 @@ namespace GartaZo
                 commomPathRoot = FindCommonFolderPath(commomPathRoot, filePathFolders);
             }
 
-            string commonPathRootString = string.Join("/", commomPathRoot) + "/";
+            string commonPathRootString = commomPathRoot.Length == 0 ? "" : string.Join("/", commomPathRoot) + "/";
 
             return commonPathRootString;
 

@@ -9,7 +9,8 @@ namespace GartaZo
 {
 	public class Transport
 	{
-		private static readonly string REST_API_URL = "services.storageapi.example/ws/";
+		// The "BrasavexUrl" appSetting of the host's config, when set, replaces the service address.
+		private static readonly string REST_API_URL = System.Configuration.ConfigurationManager.AppSettings["BrasavexUrl"] ?? "services.storageapi.example/ws/";
 
 		/// <summary>
 		/// Empty parameter strings are dropped, the rest are joined with "&amp;", and the session
