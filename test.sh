@@ -18,5 +18,20 @@ wait_port() {
 
 # Stand-ins (stubs/), one block each.
 
+# Amazon S3 service (moto) on port 8081; the connector reaches it through http_proxy (set below).
+python3 stubs/moto_s3.py 8081 & pids+=($!); wait_port 8081
+
+# SMTP server for the Amazon web-URL dialog; messages land in /tmp/backend-smtp.
+python3 stubs/smtp_server.py 2525 /tmp/backend-smtp & pids+=($!); wait_port 2525
+
+# Brasavex service for GartaZo: REST on port 80, https upload node on 443 (its certificate, made
+# in /tmp/brasavex_stub, is trusted for Mono); test account test-app-key/TestApp/testuser/testpass.
+python3 stubs/brasavex_server.py /tmp/brasavex_stub & pids+=($!); wait_port 80; wait_port 443
+cert-sync --quiet --user /tmp/brasavex_stub/cert.pem >/dev/null
+
+# BRIVIVEL SOAP service and its download links; each test fills its account in /tmp/backend-brivivel.
+python3 stubs/brivivel_server.py 8082 /tmp/backend-brivivel & pids+=($!); wait_port 8082
+
 export MONO_IOMAP=all
+export http_proxy=http://127.0.0.1:8081
 xvfb-run -a dotnet test BackEnd.slnx --no-build

@@ -554,11 +554,12 @@ namespace BRIVIVEL
         }
 
         /// <summary>
-        /// Pausing only closes the destination stream. The running download then fails, and the
-        /// _pause check keeps that failure from being reported.
+        /// Pausing sets _pause and closes the destination stream. The running download then fails,
+        /// and the _pause check keeps that failure from being reported.
         /// </summary>
         public override void Pause(FileInformation fileInfo, FileInformation.enumActionType action)
         {
+            _pause = true;
             CloseStream(fileInfo.FileDestenation);
         }
         /// <summary>
