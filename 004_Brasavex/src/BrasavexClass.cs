@@ -31,7 +31,7 @@ namespace Brasavex
         MasterAccountSession masterAccount;
         private readonly Dictionary<string, Stream> _streams = new Dictionary<string, Stream>();
 
-        LogSettings _logSettings = null;
+        LogSettings _logSettings;
         Logger _logger;
 
         private int _totalCount;
@@ -375,12 +375,12 @@ namespace Brasavex
 
                 foreach (GartaZo.Folder sFolder in tempFolder.Folders)
                 {
-                    objects.Add(new FileInformation(prefix + sFolder.Name, "", 0, FileInformation.enumFileType.FOLDER, sFolder.CreatedDate, "", 0));
+                    objects.Add(new FileInformation(prefix + tempFolder.Name + '/' + sFolder.Name, "", 0, FileInformation.enumFileType.FOLDER, sFolder.CreatedDate, "", 0));
                     if (recursive)
                     {
-                        // The prefix passed down grows with the parent folder's name. Names deeper
-                        // down are built by joining prefix, folder name and file name with '/'.
-                        GetChilds(objects, sFolder, recursive, prefix + '/' + folder.Name, "");
+                        // The prefix passed down grows with this folder's name and a '/'. Names
+                        // deeper down are built by joining prefix, folder name and item name.
+                        GetChilds(objects, sFolder, recursive, prefix + folder.Name + '/', "");
                     }
                 }
                 foreach (GartaZo.File file in tempFolder.Files)
