@@ -157,8 +157,9 @@ namespace amazon
         void Initial()
         {
             // An empty local file is used as the body when a folder marker is created.
-            _fakeFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zenmevio\\CloudTurtle\\fake.fake";
+            _fakeFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Genie9\\CloudTurtle\\fake.fake";
 
+            Directory.CreateDirectory(_fakeFilePath.Substring(0, _fakeFilePath.LastIndexOf('\\')));
             if (!File.Exists(_fakeFilePath))
             {
                 StreamWriter fakeSW = new StreamWriter(_fakeFilePath);
@@ -584,7 +585,7 @@ namespace amazon
                     // While paused, a failure to open the file gives no completion message,
                     // because a stream closed by pause is expected to fail.
                     if (_pause == false)
-                        DownloadCompleteMSG(fileInfo.FileDestenation, false, ex.Message);
+                        UploadCompleteMSG(fileInfo.FileDestenation, false, ex.Message);
                     return;
                 }
 
@@ -1532,7 +1533,7 @@ namespace amazon
 
                             // The last grantee is skipped when its name matches the first row's
                             // name, so the owner row is not added twice.
-                            if (ACLlist.Count != 0 && ACLlist[0][0].ToString() != grantName)
+                            if (ACLlist.Count == 0 || ACLlist[0][0].ToString() != grantName)
                                 ok = true;
 
                             if (ok == true)
