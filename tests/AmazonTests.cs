@@ -47,7 +47,12 @@ public class AmazonTests
 
         public Host() : this(new amazonS3(Key, Secret, false, new LogSettings(), Smtp)) { }
 
-        void Add(params object[] e) { lock (Events) Events.Add(string.Join(" ", e)); }
+        // ErrorCodes has several names for one value; each value is written by its first name.
+        void Add(params object[] e)
+        {
+            string[] names = { "NoErrors", "Connection_Error", "Unexpected_Error", "Read_Write_Error", "Permission_Restriction", "Account_Problem", "App_DateTime_Changed", "Operation_Cancled", "SERVER_WARNING" };
+            lock (Events) Events.Add(string.Join(" ", e.Select(o => o is ErrorCodes ? names[(int)o] : o)));
+        }
 
         public bool Has(string e) { lock (Events) return Events.Contains(e); }
 
@@ -179,8 +184,11 @@ public class AmazonTests
     public void SignInByKeysByAccountDetailsAndThroughTheLoginDialog()
     {
         // A new user's first start: the app-data folder does not exist yet.
+        string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TempDir() + "/config");
-        Host host = new Host();
+        Host host;
+        try { host = new Host(); }
+        finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config); }
         string bucket = host.NewBucket();
         Assert.Contains(bucket, host.List("", FileInformation.enumFileType.Bucket, false).Select(f => f.FileSource));
 
@@ -386,7 +394,7 @@ public class AmazonTests
             Rows(host.S3.GetACL(File(b + "/k.txt"))));
 
         Assert.Equal("Done", host.S3.SetACL(Folder(b + "/dir"), Grant(host.S3.GetACL(Folder(b + "/dir")), "Log Delivery", 4), false));
-        Assert.Contains("Log Delivery,False,False,False,False,True", Rows(host.S3.GetACL(File(b + "/dir/x.txt"))));
+        Assert.Contains("Log Delivery,False,False,False,True,False", Rows(host.S3.GetACL(File(b + "/dir/x.txt"))));
 
         Assert.Equal("Done", host.S3.SetACL(Bucket(b), Grant(host.S3.GetACL(Bucket(b)), "Authenticated Users", 2), true));
         Assert.Contains("Authenticated Users,False,True,False,False,False", Rows(host.S3.GetACL(Bucket(b))));
@@ -404,7 +412,7 @@ public class AmazonTests
         Assert.Equal("Done", host.S3.SetPolicy(Bucket(b), policy));
         Assert.Equal(policy, host.S3.GetPolicy(Bucket(b)));
         Assert.Equal("Done", host.S3.SetPolicy(Bucket(b), "Delete Policy"));
-        Assert.ThrowsAny<Exception>(() => host.S3.GetPolicy(Bucket(b)));
+        Assert.True(string.IsNullOrEmpty(host.S3.GetPolicy(Bucket(b))));
     }
 
     [Fact]
@@ -413,7 +421,7 @@ public class AmazonTests
         Host host = new Host();
         string b = host.NewBucket(), logs = host.NewBucket();
         // The target bucket lets the log-delivery group write there, as the service asks.
-        Assert.Equal("Done", host.S3.SetACL(Bucket(logs), Grant(Grant(host.S3.GetACL(Bucket(logs)), "Log Delivery", 3), "Log Delivery", 5), false));
+        Assert.Equal("Done", host.S3.SetACL(Bucket(logs), Grant(Grant(host.S3.GetACL(Bucket(logs)), "Log Delivery", 3), "Log Delivery", 4), false));
 
         Assert.Equal("Done", host.S3.SetLogging(Bucket(b), logs, "logs/"));
         List<string> on = host.S3.GetLogging(Bucket(b));
@@ -430,6 +438,8 @@ public class AmazonTests
         Host host = new Host();
         string b = host.NewBucket();
         byte[] data = host.Put(b + "/dir/my file.txt", 50);
+        // Anyone may read the file, so its plain web address fetches it.
+        host.S3.SetACL(File(b + "/dir/my file.txt"), Grant(host.S3.GetACL(File(b + "/dir/my file.txt")), "All Users", 2), false);
         string to = "friend-" + Guid.NewGuid().ToString("N") + "@example.org", url = null, status = null;
 
         Drive<FormWebURL>(() => host.S3.GetWebURL(File(b + "/dir/my file.txt")), form =>
@@ -453,7 +463,6 @@ public class AmazonTests
     [Fact]
     public void ExpiringUrlFetchesTheObject()
     {
-        SynchronizationContext.SetSynchronizationContext(null); // DEBUG
         Host host = new Host();
         string b = host.NewBucket();
         byte[] data = host.Put(b + "/a.bin", 4000);

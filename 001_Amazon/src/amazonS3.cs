@@ -2211,10 +2211,12 @@ namespace amazon
                         return null;
 
                     listWholeObjectResponse = _client.ListObjects(listObjectsRequest);
-                    // An empty bucket has no first object, so this throws, and every property
-                    // shows the failure text.
-                    bucketOwnerID = listWholeObjectResponse.S3Objects[0].Owner.Id;
-                    bucketOwnerDisplayName = listWholeObjectResponse.S3Objects[0].Owner.DisplayName;
+                    // The owner is taken from the first object; an empty bucket leaves it blank.
+                    if (listWholeObjectResponse.S3Objects.Count != 0)
+                    {
+                        bucketOwnerID = listWholeObjectResponse.S3Objects[0].Owner.Id;
+                        bucketOwnerDisplayName = listWholeObjectResponse.S3Objects[0].Owner.DisplayName;
+                    }
 
                     foreach (S3Object s3Object in listWholeObjectResponse.S3Objects)
                     {
