@@ -6,15 +6,21 @@ using System.Runtime.Serialization.Formatters.Binary;
 using BaseLib;
 using Xunit;
 
+// The test classes change process-wide state (the app-data folder, where Mono also keeps the
+// trusted certificates; open dialogs), so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class BaseLibTests
 {
     [Fact]
     public void HistoryAndStatisticsFromAHomeWithNoDatabase()
     {
         string home = Path.Combine(Path.GetTempPath(), "backend-db-" + Guid.NewGuid().ToString("N"));
+        string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-        Environment.SetEnvironmentVariable("APPDATA", home);
-        DBClass db = new DBClass();
+        DBClass db;
+        try { db = new DBClass(); }
+        finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config); }
 
         Assert.Equal("NewUser1", db.GetDefaultUsername());
         db.AddUser("NewUser1");
