@@ -9,7 +9,7 @@ using GenieLog;
 /// <summary>
 /// The host's part and no more: picks a connector by its first argument, creates it with the
 /// credentials given, prints every event it raises, lists the root, uploads a local file, lists
-/// again, downloads that file (for brivivel the first file listed), records each finished
+/// where it went, downloads that file (for brivivel the first file listed), records each finished
 /// transfer in the history database and prints the statistics.
 ///   Example s3 ACCESS_KEY SECRET_KEY BUCKET FILE
 ///   Example brasavex APP_KEY APP_NAME USER PASSWORD FILE
@@ -29,27 +29,28 @@ class Program
         Directory.CreateDirectory(downloads);
 
         BaseClass connector;
-        FileInformation root, upload = null;
+        FileInformation root, folder, upload = null;
         string user;
         if (kind == "s3" && args.Length == 5)
         {
             user = args[1];
             connector = new amazon.amazonS3(args[1], args[2], false, log, new SMTPClass());
             root = new FileInformation { FileSource = "", FileType = FileInformation.enumFileType.Bucket };
+            folder = new FileInformation { FileSource = args[3], FileType = FileInformation.enumFileType.Bucket };
             upload = new FileInformation { FileSource = Path.GetFullPath(args[4]), FileDestenation = args[3] + "/" + Path.GetFileName(args[4]), FileType = FileInformation.enumFileType.File };
         }
         else if (kind == "brasavex" && args.Length == 6)
         {
             user = args[3];
             connector = new Brasavex.BrasavexClass(new List<string> { "", user, args[3], args[4], args[2], args[1] }, log);
-            root = new FileInformation { FileSource = "", FileDestenation = "", FileType = FileInformation.enumFileType.FOLDER };
+            root = folder = new FileInformation { FileSource = "", FileDestenation = "", FileType = FileInformation.enumFileType.FOLDER };
             upload = new FileInformation { FileSource = Path.GetFullPath(args[5]), FileDestenation = Path.GetFileName(args[5]), FileType = FileInformation.enumFileType.FILE };
         }
         else if (kind == "brivivel" && args.Length == 3)
         {
             user = args[1];
             connector = new BRIVIVEL.BRIVIVELClass(args[1], args[2], log);
-            root = new FileInformation { FileSource = "" };
+            root = folder = new FileInformation { FileSource = "" };
         }
         else
         {
@@ -68,7 +69,7 @@ class Program
         {
             upload.FileSize = new FileInfo(upload.FileSource).Length;
             Transfer("Upload", upload, connector.Upload);
-            Print("List", connector.List(root, kind == "s3"));
+            Print("List", connector.List(folder, false));
             download = new FileInformation { FileSource = upload.FileDestenation, FileSize = upload.FileSize, FileType = FileInformation.enumFileType.File };
         }
         else
