@@ -204,11 +204,17 @@ public class BRIVIVELTests : IDisposable
         Assert.Equal("older report", File.ReadAllText(Path.Combine(dir, "old.txt")));
         Assert.Equal(2, decompressed.Count);
 
+        var inPc1 = b.Search("report", "PC1||" + pc1.StorageClass, 1)[1];
+        inPc1.FileSource = "PC1/" + inPc1.FileSource;
+        inPc1.FileDestenation = dir + "\\report.txt";
+        b.Download(inPc1);
+        Assert.Equal("quarterly report", File.ReadAllText(Path.Combine(dir, "report.txt")));
+
         var cancelled = new FileInformation("PC1/photo.jpg", dir + "\\cancelled.jpg", photo.Length, FileInformation.enumFileType.File, DateTime.Now, "L" + pc1.StorageClass, 0);
         onProgress = () => b.Cancel(cancelled, FileInformation.enumActionType.Download);
         b.Download(cancelled);
         Assert.Equal(new[] { dir + "\\cancelled.jpg False " + ErrorCodes.NoAccess }, completes);
-        Assert.Equal(2, decompressed.Count);
+        Assert.Equal(3, decompressed.Count);
     }
 
     [Fact]

@@ -795,7 +795,8 @@ namespace BRIVIVEL
                 if (!string.IsNullOrEmpty(container))
                 {
                     // A container shaped like "name||GUID" limits the search to that machine, and
-                    // the GUID is removed from the prefix used for the cache keys.
+                    // the GUID is removed from the prefix used for the cache keys, which are
+                    // "name/" and the item's name, as the listing's are.
                     sGUID = container.Substring(container.IndexOf("||") + 2);
 
                     container = container.Replace("||" + sGUID, "");
@@ -806,13 +807,13 @@ namespace BRIVIVEL
                     {
                         if (itm.IsFolder)
                         {
-                            AddItem(container + itm.Name, itm);
+                            AddItem(container + "/" + itm.Name, itm);
 
                             objects.Add(new FileInformation(itm.Name, "", 0, FileInformation.enumFileType.Folder, itm.ModificationDate, "", 0));
                         }
                         else
                         {
-                            AddItem(container + itm.Name + 'S' + itm.ParentUUID + "||" +sGUID, itm);
+                            AddItem(container + "/" + itm.Name + 'S' + itm.ParentUUID + "||" +sGUID, itm);
 
                             objects.Add(new FileInformation(itm.Name, "", itm.Size, FileInformation.enumFileType.File, itm.ModificationDate, itm.IsBlockLevel ? "" : "S" + itm.ParentUUID + "||" + sGUID, 0));
                         }
