@@ -63,7 +63,8 @@ class Program
             db.AddUser(user);
         Attach(connector, db, user);
 
-        Print("List", connector.List(root, false));
+        List<FileInformation> listed = connector.List(root, false);
+        Print("List", listed);
         FileInformation download;
         if (upload != null)
         {
@@ -75,7 +76,7 @@ class Program
         else
         {
             // The root holds the machines; the first file is found in the first machine's listing.
-            FileInformation machine = connector.List(root, false).Skip(1).First();
+            FileInformation machine = listed.Skip(1).First();
             FileInformation file = connector.List(machine, false).Skip(1).First(f => f.FileType == FileInformation.enumFileType.File);
             download = new FileInformation(machine.FileSource + "/" + file.FileSource, null, file.FileSize, file.FileType, file.DateModified, file.StorageClass, 0);
         }
