@@ -347,6 +347,7 @@ public class AmazonTests
         host.Put(b + "/dir/a.txt", 1536);
         host.Put(b + "/dir/sub/c.txt", 512);
         host.Put(b + "/top.txt", 1024);
+        host.Put(b + "/dir-old/z.txt", 1024);
 
         CustomPropertyGridFile file = (CustomPropertyGridFile)host.S3.Properties(File(b + "/dir/a.txt"));
         Assert.Equal(new[] { b, "a.txt", "dir/a.txt", "1.5 KB", "STANDARD", "http://" + b + ".s3.amazonaws.com/dir/a.txt" },
@@ -358,7 +359,7 @@ public class AmazonTests
             new[] { folder.Bucket_Name, folder.Name, folder.Object_Key, folder.Total_Files, folder.Total_Folders, folder.Total_Size, folder.Web_Url });
 
         CustomPropertyGridBucket bucket = (CustomPropertyGridBucket)host.S3.Properties(Bucket(b));
-        Assert.Equal(new[] { b, "3", "2", "3 KB", "False", "http://" + b + ".s3.amazonaws.com/" },
+        Assert.Equal(new[] { b, "4", "3", "4 KB", "False", "http://" + b + ".s3.amazonaws.com/" },
             new[] { bucket.Name, bucket.Total_Files, bucket.total_Folders, bucket.Total_Size, bucket.Logging, bucket.Web_Url });
         Assert.Equal(file.Owner_ID, bucket.Owner_ID);
     }
@@ -381,6 +382,7 @@ public class AmazonTests
         string b = host.NewBucket();
         host.Put(b + "/k.txt", 10);
         host.Put(b + "/dir/x.txt", 10);
+        host.Put(b + "/dir-old/z.txt", 10);
         const string Groups = "Authenticated Users,False,False,False,False,False|All Users,False,False,False,False,False|Log Delivery,False,False,False,False,False";
 
         // A new object has one grant, its owner's.
@@ -395,6 +397,7 @@ public class AmazonTests
 
         Assert.Equal("Done", host.S3.SetACL(Folder(b + "/dir"), Grant(host.S3.GetACL(Folder(b + "/dir")), "Log Delivery", 4), false));
         Assert.Contains("Log Delivery,False,False,False,True,False", Rows(host.S3.GetACL(File(b + "/dir/x.txt"))));
+        Assert.Contains("Log Delivery,False,False,False,False,False", Rows(host.S3.GetACL(File(b + "/dir-old/z.txt"))));
 
         Assert.Equal("Done", host.S3.SetACL(Bucket(b), Grant(host.S3.GetACL(Bucket(b)), "Authenticated Users", 2), true));
         Assert.Contains("Authenticated Users,False,True,False,False,False", Rows(host.S3.GetACL(Bucket(b))));
@@ -507,6 +510,7 @@ public class AmazonTests
         host.Put(b + "/one.txt", 10);
         host.Put(b + "/dir/a.txt", 10);
         host.Put(b + "/dir/sub/b.txt", 10);
+        host.Put(b + "/dir-old/z.txt", 10);
         FileInformation one = File(b + "/one.txt");
         one.StorageClass = "STANDARD";
 
@@ -523,7 +527,9 @@ public class AmazonTests
             Fetch(host.Url(b + key), out type);
             Assert.Equal("text/x-dir", type);
         }
-        Assert.Equal(new[] { "a.txt:REDUCED_REDUNDANCY", "one.txt:REDUCED_REDUNDANCY", "sub/b.txt:REDUCED_REDUNDANCY" },
+        Fetch(host.Url(b + "/dir-old/z.txt"), out type);
+        Assert.NotEqual("text/x-dir", type);
+        Assert.Equal(new[] { "a.txt:REDUCED_REDUNDANCY", "dir-old/z.txt:STANDARD", "one.txt:REDUCED_REDUNDANCY", "sub/b.txt:REDUCED_REDUNDANCY" },
             host.List(b, FileInformation.enumFileType.Bucket, true).Skip(1).Select(f => f.FileSource.Replace("dir/", "") + ":" + f.StorageClass).OrderBy(s => s));
     }
 

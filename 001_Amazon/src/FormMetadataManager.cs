@@ -420,9 +420,10 @@ namespace Amazon
                     }
                 }
                 {
-                    // The prefix match covers every object whose key starts with the folder key,
-                    // including objects in nested subfolders.
-                    var request = new ListObjectsRequest().WithBucketName(_bucket).WithPrefix(_key);
+                    // The prefix match covers every object whose key starts with the folder key
+                    // and its '/', including objects in nested subfolders; a bucket's empty key
+                    // covers the whole bucket.
+                    var request = new ListObjectsRequest().WithBucketName(_bucket).WithPrefix(_key.Length == 0 ? _key : _key + '/');
                     ListObjectsResponse response;
                     do
                     {

@@ -1778,11 +1778,11 @@ namespace amazon
 
                 ListObjectsRequest listObjectsRequest = new ListObjectsRequest()
                     .WithBucketName(bucketName)
-                    .WithPrefix(key);
+                    .WithPrefix(key + '/');
 
                 ListObjectsResponse listWholeObjectResponse;
-                // The folder ACL is written to every object under the key prefix, page by page,
-                // until the listing is no longer truncated.
+                // The folder ACL is written to every object under the folder's key and its '/', page
+                // by page, until the listing is no longer truncated.
                 do
                 {
                     listWholeObjectResponse = _client.ListObjects(listObjectsRequest);
@@ -2078,7 +2078,7 @@ namespace amazon
                 ListObjectsRequest listObjectsRequest = new ListObjectsRequest();
                 listObjectsRequest = new ListObjectsRequest();
                 listObjectsRequest.BucketName = bucketName;
-                listObjectsRequest.WithPrefix(prefix);
+                listObjectsRequest.WithPrefix(prefix + '/');
                 listObjectsRequest.MaxKeys = 1000;
 
                 ListObjectsResponse listWholeObjectResponse;
