@@ -15,7 +15,7 @@ public class GenieLogTests
         return Path.Combine(Path.GetTempPath(), "genielog-" + Guid.NewGuid().ToString("N") + ".log");
     }
 
-    static string Line(string shortName, LogActionStatus status, string message)
+    static string Line(string shortName, string status, string message)
     {
         return shortName + "\t" + status + "\t\t\t\t" + message + "\r\n";
     }
@@ -34,14 +34,14 @@ public class GenieLogTests
         string path = TempLog();
         Logger logger = new Logger("Test", new LogSettings(true, LogActionType.Debug, path, false));
         Assert.True(logger.isCorrectlyInitialized);
-        logger.LogToFile("hello", LogActionStatus.Begin, LogActionType.Debug);
+        logger.LogToFile("hello", LogActionStatus.BEG, LogActionType.Debug);
         logger.Dispose();
 
         string text = File.ReadAllText(path);
         string stamp = Regex.Escape(DateTime.Now.ToString("dd/MM/yyyy")) + @" \d\d:\d\d:\d\d\.\d{3} \S*\s?";
-        Assert.Matches("^" + stamp + Regex.Escape(Line("INFO", LogActionStatus.Begin, "Component initialized"))
-            + stamp + Regex.Escape(Line("DBUG", LogActionStatus.Begin, "hello"))
-            + stamp + Regex.Escape(Line("INFO", LogActionStatus.End, "Component destroyed")) + "$", text);
+        Assert.Matches("^" + stamp + Regex.Escape(Line("INFO", "Begin", "Component initialized"))
+            + stamp + Regex.Escape(Line("DBUG", "BEG", "hello"))
+            + stamp + Regex.Escape(Line("INFO", "End", "Component destroyed")) + "$", text);
         AssertLetGo(path);
     }
 
@@ -63,8 +63,8 @@ public class GenieLogTests
 
         string[] lines = File.ReadAllText(path).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal(2, lines.Length);
-        Assert.EndsWith(Line("WARN", LogActionStatus.Begin, "warning").TrimEnd(), lines[0]);
-        Assert.EndsWith(Line("ERRR", LogActionStatus.Error, "failed").TrimEnd(), lines[1]);
+        Assert.EndsWith(Line("WARN", "Begin", "warning").TrimEnd(), lines[0]);
+        Assert.EndsWith(Line("ERRR", "ERR", "failed").TrimEnd(), lines[1]);
         AssertLetGo(path);
     }
 
@@ -82,8 +82,8 @@ public class GenieLogTests
 
         string text = File.ReadAllText(path);
         Assert.Equal(2, Regex.Matches(text, "Component initialized").Count);
-        Assert.Contains(Line("INFO", LogActionStatus.Begin, "from first"), text);
-        Assert.Contains(Line("ERRR", LogActionStatus.Error, "from second"), text);
+        Assert.Contains(Line("INFO", "Begin", "from first"), text);
+        Assert.Contains(Line("ERRR", "failure", "from second"), text);
         Assert.Equal(2, Regex.Matches(text, "Component destroyed\r\n").Count);
         AssertLetGo(path);
     }
@@ -94,7 +94,7 @@ public class GenieLogTests
         string path = TempLog();
         Logger logger = new Logger("Server", new LogSettings(true, LogActionType.Debug, path, true, true, true));
         logger.LogToFile("served", LogActionStatus.End, LogActionType.Info);
-        Assert.EndsWith(Line("INFO", LogActionStatus.End, "served"), File.ReadAllText(path));
+        Assert.EndsWith(Line("INFO", "End", "served"), File.ReadAllText(path));
         logger.Dispose();
         AssertLetGo(path);
     }

@@ -15,13 +15,13 @@ namespace GenieLog
 {
 	/// <summary>
 	/// Represents the desired log designation of the log entry.
-	/// The connectors name the same designations in their own words; each is another name for
-	/// the value of the same meaning.
+	/// The connectors name the designations in their own words; each name has a value of its
+	/// own, so a log line shows the word its caller used.
 	/// </summary>
 	public enum LogActionStatus { Begin, End, None, Error,
-		Blank = None, Completed = End,
-		BEG = Begin, END = End, ERR = Error,
-		request = Begin, success = End, failure = Error }
+		Blank, Completed,
+		BEG, END, ERR,
+		request, success, failure }
 
 	/// <summary>
 	/// Represents the severity of the entry to be logged.
