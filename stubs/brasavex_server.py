@@ -6,17 +6,16 @@ http, 127.0.0.1 port 80), the upload node that Uploader sends its chunked multip
 ResponseCode (0 on success) and ErrorMessage, the listed items' FSItemAttributes elements,
 MetadataInfo elements, and the UploadNode's IPAddress and AccessToken.
 
-Usage: python3 stubs/brasavex_server.py [CERT_FOLDER] [--account APPKEY:APPNAME:USER:PASSWORD]...
-                                        [--session-ttl SECONDS]
+Usage: python3 stubs/brasavex_server.py [CERT_FOLDER]
 
 At start it makes, with openssl, a self-signed certificate for IP 127.0.0.1 in CERT_FOLDER
 (default /tmp/brasavex_stub; kept and reused if already there): cert.pem and key.pem. Mono trusts
 it after `cert-sync --user CERT_FOLDER/cert.pem`.
-Each --account adds a signed-up account; with none, one test account is made: application key
-"test-app-key", application "TestApp", user "testuser", password "testpass". Child accounts
-created through CreateChildAccount become accounts of the same application that can sign in.
+It has one test account: application key "test-app-key", application "TestApp", user "testuser",
+password "testpass". Child accounts created through CreateChildAccount become accounts of the
+same application that can sign in.
 Accounts, folders, files and metadata are kept in memory while it runs. A session token lapses
-after --session-ttl idle seconds (default 3600) or at Logout; commands then get code 80006.
+at Logout; commands then get code 80006.
 
 Codes: 0 success, 80006 session expired, 80001 wrong user name or password, 80002 unknown
 application key, 70001 bad parameter, 70005 path not found, 70008 folder already exists,
@@ -24,7 +23,6 @@ application key, 70001 bad parameter, 70005 path not found, 70008 folder already
 incomplete, 70121 part does not start where the received data ends (its message carries
 "offset=N," with the bytes received so far).
 """
-import argparse
 import fnmatch
 import os
 import re
@@ -41,10 +39,9 @@ from xml.sax.saxutils import escape
 
 _lock = threading.Lock()
 _accounts = {}  # (app key, user) -> Account
-_sessions = {}  # session token -> [Account, last use]
+_sessions = {}  # session token -> Account
 _uploads = {}  # upload token -> Upload
-_links = {}  # download token -> (Account, path parts, expiry, allowed address or None)
-SESSION_TTL = 3600
+_links = {}  # download token -> (Account, path parts, expiry)
 
 
 class Fault(Exception):
@@ -189,7 +186,7 @@ def cmd_login(q, h):
     if acct is None or acct.password != one(q, "password", ""):
         raise Fault(80001, "Invalid user name or password")
     token = secrets.token_hex(16)
-    _sessions[token] = [acct, time.time()]
+    _sessions[token] = acct
     return "<SessionToken>%s</SessionToken>" % token
 
 
@@ -293,7 +290,7 @@ def cmd_get_download_links(acct, q, h):
         parts = split_path(acct, path)
         find(acct, parts, True)
         token = secrets.token_hex(16)
-        _links[token] = (acct, parts, expiry, one(q, "ipRestriction", "") or None)
+        _links[token] = (acct, parts, expiry)
         url = "http://%s/Download/%s/%s" % (h.headers.get("Host") or "127.0.0.1", token, quote(parts[-1]))
         out += "<Download><Path>%s</Path><DownloadURL>%s</DownloadURL></Download>" % (
             escape(abs_path(acct, parts)), escape(url))
@@ -433,12 +430,10 @@ class RestHandler(Handler):
                 if name == "Authentication/Login.ashx":
                     out = cmd_login(q, self)
                 else:
-                    session = _sessions.get(one(q, "sessionToken", ""))
-                    if session is None or time.time() - session[1] > SESSION_TTL:
-                        _sessions.pop(one(q, "sessionToken", ""), None)
+                    acct = _sessions.get(one(q, "sessionToken", ""))
+                    if acct is None:
                         raise Fault(80006, "Session token expired or invalid")
-                    session[1] = time.time()
-                    out = COMMANDS[name](session[0], q, self)
+                    out = COMMANDS[name](acct, q, self)
             reply = response(0, out or "")
         except Fault as f:
             reply = response(f.code, message=f.message)
@@ -449,7 +444,7 @@ class RestHandler(Handler):
         with _lock:
             link = _links.get(m.group(1)) if m else None
             node = None
-            if link and time.time() <= link[2] and link[3] in (None, self.client_address[0]):
+            if link and time.time() <= link[2]:
                 try:
                     node = find(link[0], link[1], True)
                 except Fault:
@@ -458,19 +453,14 @@ class RestHandler(Handler):
         if data is None:
             return self.send(404, b"Link not found or expired")
         headers = [("Content-Type", "application/octet-stream"), ("Accept-Ranges", "bytes")]
-        r = re.match(r"^bytes=(\d*)-(\d*)$", self.headers.get("Range", "").strip())
-        if not r or not data or not (r.group(1) or r.group(2)):
+        r = re.match(r"^bytes=(\d+)-$", self.headers.get("Range", "").strip())
+        if not r or not data:
             return self.send(200, data, headers)
-        size = len(data)
-        if r.group(1):
-            start = int(r.group(1))
-            end = min(int(r.group(2)), size - 1) if r.group(2) else size - 1
-        else:
-            start, end = max(size - int(r.group(2)), 0), size - 1
-        if start >= size or start > end:
+        size, start = len(data), int(r.group(1))
+        if start >= size:
             return self.send(416, b"", [("Content-Range", "bytes */%d" % size)])
-        headers.append(("Content-Range", "bytes %d-%d/%d" % (start, end, size)))
-        self.send(206, data[start:end + 1], headers)
+        headers.append(("Content-Range", "bytes %d-%d/%d" % (start, size - 1, size)))
+        self.send(206, data[start:], headers)
 
 
 class UploadHandler(Handler):
@@ -568,18 +558,8 @@ def make_certificate(folder):
 
 
 def main():
-    global SESSION_TTL
-    ap = argparse.ArgumentParser(description="Stand-in for the Brasavex storage service")
-    ap.add_argument("cert_folder", nargs="?", default="/tmp/brasavex_stub")
-    ap.add_argument("--account", action="append", default=[], metavar="APPKEY:APPNAME:USER:PASSWORD")
-    ap.add_argument("--session-ttl", type=float, default=3600)
-    args = ap.parse_args()
-    SESSION_TTL = args.session_ttl
-    for spec in args.account or ["test-app-key:TestApp:testuser:testpass"]:
-        key, app, user, password = spec.split(":", 3)
-        _accounts[(key, user)] = Account(key, app, user, password)
-
-    cert, key = make_certificate(args.cert_folder)
+    _accounts[("test-app-key", "testuser")] = Account("test-app-key", "TestApp", "testuser", "testpass")
+    cert, key = make_certificate(sys.argv[1] if len(sys.argv) > 1 else "/tmp/brasavex_stub")
     rest = Server(("127.0.0.1", 80), RestHandler)
     node = TlsServer(("127.0.0.1", 443), UploadHandler)
     node.context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)

@@ -222,8 +222,7 @@ class Handler(BaseHTTPRequestHandler):
         for k, v in headers:
             self.send_header(k, v)
         self.end_headers()
-        if self.command != "HEAD":
-            self.wfile.write(body)
+        self.wfile.write(body)
 
     def do_POST(self):
         data = self.rfile.read(int(self.headers.get("Content-Length", 0)))
@@ -261,8 +260,6 @@ class Handler(BaseHTTPRequestHandler):
             return self.send(416, b"", "text/plain", [("Content-Range", "bytes */%d" % len(content))])
         self.send(206, content[start:], "application/octet-stream",
                   [("Content-Range", "bytes %d-%d/%d" % (start, len(content) - 1, len(content)))])
-
-    do_HEAD = do_GET
 
 
 class Server(ThreadingHTTPServer):

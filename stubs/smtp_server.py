@@ -43,19 +43,12 @@ class Handler(socketserver.StreamRequestHandler):
             cmd = line.decode("latin-1").rstrip("\r\n")
             verb = cmd[:4].upper()
             if verb == "EHLO":
-                self.wfile.write(b"250-127.0.0.1\r\n250-AUTH PLAIN LOGIN\r\n")
+                self.wfile.write(b"250-127.0.0.1\r\n250-AUTH LOGIN\r\n")
                 self.reply("250 8BITMIME")
-            elif verb == "HELO":
-                self.reply("250 127.0.0.1")
             elif verb == "AUTH":
-                # Any user name and password are taken; the stand-in keeps no accounts.
-                parts = cmd.split()
-                if parts[1].upper() == "LOGIN":
-                    for prompt in ([] if len(parts) > 2 else ["334 VXNlcm5hbWU6"]) + ["334 UGFzc3dvcmQ6"]:
-                        self.reply(prompt)
-                        self.rfile.readline()
-                elif len(parts) == 2:
-                    self.reply("334 ")
+                # AUTH LOGIN: any user name and password are taken; the stand-in keeps no accounts.
+                for prompt in ["334 VXNlcm5hbWU6", "334 UGFzc3dvcmQ6"]:
+                    self.reply(prompt)
                     self.rfile.readline()
                 self.reply("235 2.7.0 Authentication successful")
             elif verb == "MAIL":
@@ -78,11 +71,6 @@ class Handler(socketserver.StreamRequestHandler):
                 save(sender, recipients, b"".join(data))
                 sender, recipients = None, []
                 self.reply("250 OK queued")
-            elif verb == "RSET":
-                sender, recipients = None, []
-                self.reply("250 OK")
-            elif verb == "NOOP":
-                self.reply("250 OK")
             elif verb == "QUIT":
                 self.reply("221 Bye")
                 return

@@ -315,6 +315,7 @@ public class BrasavexTests : IDisposable
         long part = new FileInfo(dest).Length;
         Assert.InRange(part, 1000000, data.Length - 1);
 
+        down.FileOffset = part;
         b.Resume(down, Act.DOWNLOAD);
         Assert.True(Logged("DownloadComplete|" + dest + "|True|NO_ERROR"));
         Assert.Equal(data, System.IO.File.ReadAllBytes(dest));

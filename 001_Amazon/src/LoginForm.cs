@@ -177,8 +177,8 @@ namespace amazon
         private void buttonOK_Click(object sender, EventArgs e)
         {
             ok = true;
-            AccessKey = textBoxAccessKey.Text.Trim();
-            SecretKey = textBoxSecretKey.Text.Trim();
+            AccessKey = textBoxAccessKey.Text;
+            SecretKey = textBoxSecretKey.Text;
             DisplayName = textBoxDisplayName.Text.Trim();
             Close();
         }

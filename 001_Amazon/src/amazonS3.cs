@@ -157,7 +157,7 @@ namespace amazon
         void Initial()
         {
             // An empty local file is used as the body when a folder marker is created.
-            _fakeFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Genie9\\CloudTurtle\\fake.fake";
+            _fakeFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Zenmevio\\CloudTurtle\\fake.fake";
 
             Directory.CreateDirectory(_fakeFilePath.Substring(0, _fakeFilePath.LastIndexOf('\\')));
             if (!File.Exists(_fakeFilePath))

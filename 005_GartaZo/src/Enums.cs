@@ -17,28 +17,28 @@ namespace GartaZo
 	}
 
 	/// <summary>
-	/// Format of the mail sent to a contact (ContactInfo). No member is used yet.
+	/// Format of the mail sent to a contact (ContactInfo).
 	/// </summary>
 	public enum EmailFormat
 	{
 	}
 
 	/// <summary>
-	/// Country of a contact, read from its CountryID (ContactInfo). No member is used yet.
+	/// Country of a contact, read from its CountryID (ContactInfo).
 	/// </summary>
 	public enum Countries
 	{
 	}
 
 	/// <summary>
-	/// Options an audio transcoding can take (AudioTranscodingOptions). No member is used yet.
+	/// Options an audio transcoding can take (AudioTranscodingOptions).
 	/// </summary>
 	public enum AudioTranscodingOptionList
 	{
 	}
 
 	/// <summary>
-	/// Options a video transcoding can take (VideoTranscodingOptions). No member is used yet.
+	/// Options a video transcoding can take (VideoTranscodingOptions).
 	/// </summary>
 	public enum VideoTranscodingOptionList
 	{

@@ -38,7 +38,7 @@ namespace GartaZo
 		}
 
 		/// <summary>
-		/// Gives the file a new name in the same folder; Name and Path follow.
+		/// Gives the file a new name in the same folder.
 		/// </summary>
 		public void Rename(string newName)
 		{
@@ -47,7 +47,6 @@ namespace GartaZo
 				new APIParam("newFileName", newName)
 			};
 			Transport.ExecuteCommand(APICommands.RENAME_FILE, parms, accountLogin);
-			SetName(newName);
 		}
 	}
 }

@@ -66,7 +66,7 @@ namespace GartaZo
 		}
 
 		/// <summary>
-		/// Gives the folder a new name in the same parent; Name and Path follow.
+		/// Gives the folder a new name in the same parent.
 		/// </summary>
 		public void Rename(string newName)
 		{
@@ -75,7 +75,6 @@ namespace GartaZo
 				new APIParam("newFolderName", newName)
 			};
 			Transport.ExecuteCommand(APICommands.RENAME_FOLDER, parms, accountLogin);
-			SetName(newName);
 		}
 	}
 }

@@ -108,15 +108,6 @@ namespace GartaZo
 		}
 
 		/// <summary>
-		/// After a rename: the last segment of the path becomes the new name.
-		/// </summary>
-		protected void SetName(string newName)
-		{
-			path = path.Substring(0, path.TrimEnd('/').LastIndexOf('/') + 1) + newName;
-			name = newName;
-		}
-
-		/// <summary>
 		/// Returns every metadata entry of the item, in the order they were first set.
 		/// </summary>
 		public MetadataInfo[] GetMetadata()
