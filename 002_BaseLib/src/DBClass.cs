@@ -24,8 +24,14 @@ namespace BaseLib
             cmd.Parameters.AddWithValue("@name", displayName);
             cmd.CommandType = CommandType.Text;
             cnn.Open();
-            cmd.ExecuteNonQuery();
-            cnn.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cnn.Close();
+            }
         }
         /// <summary>
         /// Delete followed by insert leaves exactly one zeroed row with a fresh timestamp, even if
@@ -39,8 +45,14 @@ namespace BaseLib
             cmd.Parameters.AddWithValue("@date", DateTime.Now.ToFileTime().ToString());
             cmd.CommandType = CommandType.Text;
             cnn.Open();
-            cmd.ExecuteNonQuery();
-            cnn.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cnn.Close();
+            }
         }
         /// <summary>
         /// Leaves the account with no statistics row. After this GetStatistics returns nulls and
@@ -53,8 +65,14 @@ namespace BaseLib
             cmd.Parameters.AddWithValue("@name", displayName);
             cmd.CommandType = CommandType.Text;
             cnn.Open();
-            cmd.ExecuteNonQuery();
-            cnn.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cnn.Close();
+            }
         }
         /// <summary>
         /// Each entry is icon, action, from, to, formatted size, formatted date and the raw byte
@@ -213,11 +231,11 @@ namespace BaseLib
         }
         public void UpdateHistory(string displayName, string action, string from, string to, long size)
         {
+            SQLiteConnection cnn = new SQLiteConnection("Data Source=" + this.historyPath + ";");
             try
             {
                 int count = 0;
                 long length = 0;
-                SQLiteConnection cnn = new SQLiteConnection("Data Source=" + this.historyPath + ";");
                 // The action text becomes the column prefix, so it must be Upload, Download or
                 // Delete to match the statistics schema. The same text is stored in history and
                 // chooses the icon in GetHistory.
@@ -262,6 +280,10 @@ namespace BaseLib
             catch
             {
             }
+            finally
+            {
+                cnn.Close();
+            }
         }
 
         /// <summary>
@@ -295,11 +317,11 @@ namespace BaseLib
                 parameters.Add(new SQLiteParameter("@size" + deleteCount, dh[4]));
                 parameters.Add(new SQLiteParameter("@date" + deleteCount, DateTime.Now.ToFileTime()));
             }
+            SQLiteConnection cnn = new SQLiteConnection("Data Source=" + this.historyPath + ";");
             try
             {
                 int count = 0;
                 long length = 0;
-                SQLiteConnection cnn = new SQLiteConnection("Data Source=" + this.historyPath + ";");
                 // An empty list makes delHist[0] throw here. The general catch swallows it, so
                 // nothing is written.
                 SQLiteCommand cmd = new SQLiteCommand(String.Format("select {0}_Count from statistics where name = @user;", delHist[0][1]), cnn);
@@ -328,6 +350,10 @@ namespace BaseLib
             }
             catch
             {
+            }
+            finally
+            {
+                cnn.Close();
             }
         }
         #region User and History
