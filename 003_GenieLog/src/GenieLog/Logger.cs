@@ -165,6 +165,14 @@ namespace GenieLog
 			catch ( Exception )
 			{
 				isCorrectlyInitialized = false;
+
+				// Dispose skips a logger that did not initialize, so what was made so far is released here.
+				if ( this._loggerWriter != null )
+					this._loggerWriter.Close( );
+				if ( this.oFlushTimer != null )
+					this.oFlushTimer.Dispose( );
+				if ( this._writeMutex != null )
+					this._writeMutex.Close( );
 			}
 		}
 
@@ -175,8 +183,23 @@ namespace GenieLog
 		/// <param name="e"></param>
 		void oTimer_Elapsed( object sender, ElapsedEventArgs e )
 		{
-			if( this._loggerWriter != null )
-				this._loggerWriter.Flush( );
+			if( this._settings.MultiInstance )
+				this._writeMutex.WaitOne( );
+			else
+				Monitor.Enter( this );
+
+			try
+			{
+				if( this._loggerWriter != null )
+					this._loggerWriter.Flush( );
+			}
+			finally
+			{
+				if( this._settings.MultiInstance )
+					this._writeMutex.ReleaseMutex( );
+				else
+					Monitor.Exit( this );
+			}
 		}
 
 		void _server_MessageReceived( PipeServer.Client client, string message )
@@ -250,6 +273,12 @@ namespace GenieLog
 					if( this.pipeServer != null )
 						this.pipeServer.Dispose( );
 				}
+				else if ( this.oFlushTimer != null )
+				{
+					this.oFlushTimer.Dispose( );
+				}
+
+				this._writeMutex.Close( );
 			}
 		
 
@@ -306,6 +335,14 @@ namespace GenieLog
 				}
 				catch ( Exception )
 				{
+					// A failed write still closes the file opened for it.
+					try
+					{
+						this._loggerWriter.Close( );
+					}
+					catch ( Exception )
+					{
+					}
 					return;
 				}
 				finally
