@@ -132,6 +132,15 @@ public class AmazonTests
         }
     }
 
+    static string Header(string url, string name)
+    {
+        using (WebClient web = new WebClient())
+        {
+            web.DownloadData(url);
+            return web.ResponseHeaders[name];
+        }
+    }
+
     static void WaitFor(Func<bool> done, string what)
     {
         for (int i = 0; i < 600 && !done(); i++)
@@ -477,7 +486,7 @@ public class AmazonTests
 
     /// <summary>Opens the metadata dialog for an item, sets the content type and storage class
     /// in its grid, saves, and returns the header names it showed and its final message.</summary>
-    static string[] EditMetadata(Host host, FileInformation item, string contentType)
+    static string[] EditMetadata(Host host, FileInformation item, string contentType, string added = null)
     {
         string[] shown = null;
         string result = null;
@@ -490,6 +499,8 @@ public class AmazonTests
                 shown = grid.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[0].Value)).ToArray();
                 Row(grid, "Content-Type").Cells[1].Value = contentType;
                 Row(grid, "x-amz-storage-class").Cells[1].Value = "REDUCED_REDUNDANCY";
+                if (added != null)
+                    grid.Rows.Add(added, "yes");
                 Find<Button>(form, "btnSave").PerformClick();
                 return true;
             },
@@ -514,23 +525,33 @@ public class AmazonTests
         FileInformation one = File(b + "/one.txt");
         one.StorageClass = "STANDARD";
 
-        string[] shown = EditMetadata(host, one, "text/x-one");
+        string[] shown = EditMetadata(host, one, "text/x-one", "x-amz-meta-note");
         Assert.Contains("Content-Length", shown);
         Assert.Contains("ETag", shown);
         string type;
         Fetch(host.Url(b + "/one.txt"), out type);
         Assert.Equal("text/x-one", type);
+        // A later save keeps the custom metadata the object carries, for a file and for a folder.
+        one.StorageClass = "REDUCED_REDUNDANCY";
+        EditMetadata(host, one, "text/x-one");
+        Assert.Equal("yes", Header(host.Url(b + "/one.txt"), "x-amz-meta-note"));
 
+        EditMetadata(host, Folder(b + "/dir"), "text/x-dir", "x-amz-meta-dir");
         EditMetadata(host, Folder(b + "/dir"), "text/x-dir");
         foreach (string key in new[] { "/dir/a.txt", "/dir/sub/b.txt" })
         {
             Fetch(host.Url(b + key), out type);
             Assert.Equal("text/x-dir", type);
+            Assert.Equal("yes", Header(host.Url(b + key), "x-amz-meta-dir"));
         }
         Fetch(host.Url(b + "/dir-old/z.txt"), out type);
         Assert.NotEqual("text/x-dir", type);
         Assert.Equal(new[] { "a.txt:REDUCED_REDUNDANCY", "dir-old/z.txt:STANDARD", "one.txt:REDUCED_REDUNDANCY", "sub/b.txt:REDUCED_REDUNDANCY" },
             host.List(b, FileInformation.enumFileType.Bucket, true).Skip(1).Select(f => f.FileSource.Replace("dir/", "") + ":" + f.StorageClass).OrderBy(s => s));
+
+        // Loading the headers of an object that is gone fails in the dialog, which leaves Save off.
+        Drive<Amazon.FormMetadataManager>(() => host.S3.Metadata(File(b + "/gone.txt")),
+            form => Find<Label>(form, "lblApply").Text == "Failed" && !Find<Button>(form, "btnSave").Enabled);
     }
 
     [Fact]

@@ -283,34 +283,49 @@ namespace Amazon
 
         private void GetObjectHeaders()
         {
-            var request = new GetObjectMetadataRequest().WithBucketName(_bucket).WithKey(_key);
-            var response = _client.GetObjectMetadata(request);
-            DataGridViewRow row;
-
-            foreach (string key in response.Headers.Keys)
+            try
             {
+                var request = new GetObjectMetadataRequest().WithBucketName(_bucket).WithKey(_key);
+                var response = _client.GetObjectMetadata(request);
+                DataGridViewRow row;
+
+                foreach (string key in response.Headers.Keys)
+                {
+                    row = new DataGridViewRow();
+                    row.CreateCells(dtgvMeta, key, response.Headers[key]);
+                    // Only Content-Type and Accept-Ranges keep an editable value. Every other
+                    // header row is fully read-only, and so it is skipped when saving, except the
+                    // custom metadata (x-amz-meta-).
+                    if (key != "Content-Type" && key != "Accept-Ranges")
+                        row.ReadOnly = true;
+                    else
+                        row.Cells[0].ReadOnly = true;
+
+                    // Rows are built on the worker thread, but they must be added to the grid on
+                    // the UI thread.
+                    dtgvMeta.Invoke(new AddRowDelegate(AddRow), row);
+                }
+
                 row = new DataGridViewRow();
-                row.CreateCells(dtgvMeta, key, response.Headers[key]);
-                // Only Content-Type and Accept-Ranges keep an editable value. Every other header
-                // row is fully read-only, and so it is skipped when saving.
-                if (key != "Content-Type" && key != "Accept-Ranges")
-                    row.ReadOnly = true;
-                else
-                    row.Cells[0].ReadOnly = true;
-
-                // Rows are built on the worker thread, but they must be added to the grid on the
-                // UI thread.
+                row.CreateCells(dtgvMeta, "x-amz-storage-class", _storagClass);
+                row.Cells[0].ReadOnly = true;
                 dtgvMeta.Invoke(new AddRowDelegate(AddRow), row);
+
+                // label1 fills the panel over the grid as a loading cover. Passing false hides it
+                // once the rows are in.
+                label1.Invoke(new VoidDelegate(HideLoadLbl), false);
             }
-
-            row = new DataGridViewRow();
-            row.CreateCells(dtgvMeta, "x-amz-storage-class", _storagClass);
-            row.Cells[0].ReadOnly = true;
-            dtgvMeta.Invoke(new AddRowDelegate(AddRow), row);
-
-            // label1 fills the panel over the grid as a loading cover. Passing false hides it once
-            // the rows are in.
-            label1.Invoke(new VoidDelegate(HideLoadLbl), false);
+            catch (Exception)
+            {
+                // Invoke throws once the form is closed. A load that failed leaves Save off, as
+                // saving the rows not loaded would drop the object's headers.
+                try
+                {
+                    lblApply.Invoke(new UpdateLblTextDelagate(UpdateLblText), AmazonLabels.FormMetadataManager_SaveObjectHeaders_Failed);
+                    btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), false);
+                }
+                catch { }
+            }
         }
 
         private void GetFolderHeaders()
@@ -334,35 +349,41 @@ namespace Amazon
         {
             try
             {
-                // Save stays disabled while the copy runs, and it is re-enabled only after the
-                // copy completes.
+                // Save stays disabled while the copy runs, and it is re-enabled when the save ends.
                 btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), false);
                 label1.Invoke(new VoidDelegate(HideLoadLbl), true);
 
                 var request = new CopyObjectRequest().WithSourceBucket(_bucket).WithSourceKey(_key).WithDestinationBucket(_bucket).WithDestinationKey(_key);
                 var headers = new NameValueCollection();
 
-                foreach (DataGridViewRow row in dtgvMeta.Rows)
+                // The grid is read on the UI thread, where the user edits it.
+                dtgvMeta.Invoke(new MethodInvoker(delegate
                 {
-                    // Fully read-only rows and the placeholder row are skipped. The storage-class
-                    // row locks only its name cell, so it is still included.
-                    if (!row.ReadOnly && row.Index != dtgvMeta.Rows.Count - 1)
+                    foreach (DataGridViewRow row in dtgvMeta.Rows)
                     {
-                        headers.Add(row.Cells[0].Value.ToString(), row.Cells[1].Value.ToString());
-                        switch (row.Cells[0].Value.ToString())
+                        string name = Convert.ToString(row.Cells[0].Value), value = Convert.ToString(row.Cells[1].Value);
+                        // Fully read-only rows, rows without a name and the placeholder row are
+                        // skipped. The storage-class row locks only its name cell, so it is still
+                        // included, and so is the stored custom metadata, which REPLACE would drop;
+                        // a row the user adds below it with the same name gives its new value.
+                        if ((!row.ReadOnly || name.StartsWith("x-amz-meta-")) && name.Length > 0 && row.Index != dtgvMeta.Rows.Count - 1)
                         {
-                            case "x-amz-storage-class":
-                                // Only REDUCED_REDUNDANCY changes the request. Any other value
-                                // leaves the storage class at the request's default.
-                                if (row.Cells[1].Value.ToString() == "REDUCED_REDUNDANCY")
-                                    request.StorageClass = S3StorageClass.ReducedRedundancy;
-                                break;
-                            case "Content-Type":
-                                request.ContentType = row.Cells[1].Value.ToString();
-                                break;
+                            headers[name] = value;
+                            switch (name)
+                            {
+                                case "x-amz-storage-class":
+                                    // Only REDUCED_REDUNDANCY changes the request. Any other value
+                                    // leaves the storage class at the request's default.
+                                    if (value == "REDUCED_REDUNDANCY")
+                                        request.StorageClass = S3StorageClass.ReducedRedundancy;
+                                    break;
+                                case "Content-Type":
+                                    request.ContentType = value;
+                                    break;
+                            }
                         }
                     }
-                }
+                }));
 
                 lblApply.Invoke(new UpdateLblTextDelagate(UpdateLblText), AmazonLabels.FormMetadataManager_SaveFolderHeaders_Applying_headers_for_ + _key);
                 // REPLACE makes the self-copy take the new content type, storage class and headers
@@ -371,7 +392,6 @@ namespace Amazon
                 request.AddHeaders(headers);
                 _client.CopyObject(request);
                 lblApply.Invoke(new UpdateLblTextDelagate(UpdateLblText), AmazonLabels.FormMetadataManager_SaveFolderHeaders_Complete);
-                btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), true);
             }
             catch (Exception)
             {
@@ -387,6 +407,7 @@ namespace Amazon
                 try
                 {
                     label1.Invoke(new VoidDelegate(HideLoadLbl), false);
+                    btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), true);
                 }
                 catch { }
             }
@@ -402,23 +423,27 @@ namespace Amazon
                 var storageClass = S3StorageClass.Standard;
                 string contentType = "";
                 var headers = new NameValueCollection();
-                foreach (DataGridViewRow row in dtgvMeta.Rows)
+                dtgvMeta.Invoke(new MethodInvoker(delegate
                 {
-                    if (!row.ReadOnly && row.Index != dtgvMeta.Rows.Count - 1)
+                    foreach (DataGridViewRow row in dtgvMeta.Rows)
                     {
-                        headers.Add(row.Cells[0].Value.ToString(), row.Cells[1].Value.ToString());
-                        switch (row.Cells[0].Value.ToString())
+                        string name = Convert.ToString(row.Cells[0].Value), value = Convert.ToString(row.Cells[1].Value);
+                        if (!row.ReadOnly && name.Length > 0 && row.Index != dtgvMeta.Rows.Count - 1)
                         {
-                            case "x-amz-storage-class":
-                                if (row.Cells[1].Value.ToString() == "REDUCED_REDUNDANCY")
-                                    storageClass = S3StorageClass.ReducedRedundancy;
-                                break;
-                            case "Content-Type":
-                                contentType = row.Cells[1].Value.ToString();
-                                break;
+                            headers.Add(name, value);
+                            switch (name)
+                            {
+                                case "x-amz-storage-class":
+                                    if (value == "REDUCED_REDUNDANCY")
+                                        storageClass = S3StorageClass.ReducedRedundancy;
+                                    break;
+                                case "Content-Type":
+                                    contentType = value;
+                                    break;
+                            }
                         }
                     }
-                }
+                }));
                 {
                     // The prefix match covers every object whose key starts with the folder key
                     // and its '/', including objects in nested subfolders; a bucket's empty key
@@ -433,14 +458,21 @@ namespace Amazon
                             lblApply.Invoke(new UpdateLblTextDelagate(UpdateLblText), AmazonLabels.FormMetadataManager_SaveFolderHeaders_Applying_headers_for_ + obj.Key);
                             var request2 = new CopyObjectRequest().WithSourceBucket(obj.BucketName).WithDestinationBucket(obj.BucketName).WithSourceKey(obj.Key).WithDestinationKey(obj.Key);
                             request2.StorageClass = storageClass;
+                            var sent = new NameValueCollection(headers);
                             // The directive switches to REPLACE only when a content type was
-                            // entered. With an empty content type, the copy keeps each object's
-                            // existing metadata and changes only the storage class.
+                            // entered; the object's own custom metadata is then sent again, unless
+                            // a row gives it. With an empty content type, the copy keeps each
+                            // object's existing metadata and changes only the storage class.
                             if (!string.IsNullOrEmpty(contentType))
                             {
                                 request2.ContentType = contentType;
                                 request2.Directive = S3MetadataDirective.REPLACE;
+                                var own = _client.GetObjectMetadata(new GetObjectMetadataRequest().WithBucketName(obj.BucketName).WithKey(obj.Key)).Headers;
+                                foreach (string name in own.Keys)
+                                    if (name.StartsWith("x-amz-meta-") && sent[name] == null)
+                                        sent.Add(name, own[name]);
                             }
+                            request2.AddHeaders(sent);
                             _client.CopyObject(request2);
                         }
                         // The listing is paged: each truncated response hands its NextMarker to
@@ -453,7 +485,6 @@ namespace Amazon
                     while (request != null);
 
                     lblApply.Invoke(new UpdateLblTextDelagate(UpdateLblText), AmazonLabels.FormMetadataManager_SaveFolderHeaders_Complete);
-                    btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), true);
                 }
             }
             catch (Exception)
@@ -469,6 +500,7 @@ namespace Amazon
                 try
                 {
                     label1.Invoke(new VoidDelegate(HideLoadLbl), false);
+                    btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), true);
                 }
                 catch { }
             }
