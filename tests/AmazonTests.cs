@@ -485,7 +485,8 @@ public class AmazonTests
     }
 
     /// <summary>Opens the metadata dialog for an item, sets the content type and storage class
-    /// in its grid, saves, and returns the header names it showed and its final message.</summary>
+    /// in its grid, adds a row giving the header "added" the value "yes" if one is named, saves,
+    /// and returns the header names it showed.</summary>
     static string[] EditMetadata(Host host, FileInformation item, string contentType, string added = null)
     {
         string[] shown = null;
@@ -532,7 +533,7 @@ public class AmazonTests
         Fetch(host.Url(b + "/one.txt"), out type);
         Assert.Equal("text/x-one", type);
         // A later save keeps the custom metadata the object carries, for a file and for a folder.
-        one.StorageClass = "REDUCED_REDUNDANCY";
+        one.StorageClass = "REDUCED_REDUNDANCY"; // as a listing now gives it
         EditMetadata(host, one, "text/x-one");
         Assert.Equal("yes", Header(host.Url(b + "/one.txt"), "x-amz-meta-note"));
 
