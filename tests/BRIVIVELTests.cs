@@ -91,6 +91,9 @@ public class BRIVIVELTests : IDisposable
     public void SignsInWithCredentialsAndThroughTheLoginForm()
     {
         Assert.Equal(new[] { "PC1", "PC2" }, Names(Machines(Attach(new BRIVIVELClass(user, Password, Log)))));
+        var late = new BRIVIVELClass(user, Password, Log);
+        Thread.Sleep(2000);
+        Assert.Equal(new[] { "PC1", "PC2" }, Names(Machines(Attach(late))));
 
         var b = Attach(new BRIVIVELClass(Log));
         string shown = null;
@@ -215,6 +218,12 @@ public class BRIVIVELTests : IDisposable
         b.Download(cancelled);
         Assert.Equal(new[] { dir + "\\cancelled.jpg False " + ErrorCodes.NoAccess }, completes);
         Assert.Equal(3, decompressed.Count);
+
+        Environment.SetEnvironmentVariable("temp", dir);
+        b.Download(new FileInformation("PC1/photo.jpg", "temp\\template.jpg", photo.Length, FileInformation.enumFileType.File, DateTime.Now, "L" + pc1.StorageClass, 0));
+        Environment.SetEnvironmentVariable("temp", null);
+        Directory.Delete("temp");
+        Assert.Equal(photo, File.ReadAllBytes(Path.Combine(dir, "template.jpg")));
     }
 
     [Fact]

@@ -72,7 +72,8 @@ namespace BRIVIVEL
 
         /// <summary>
         /// Both maps are loaded before mre is set, so no waiting List or Download call sees them
-        /// empty. An exception is only logged, and mre then stays unset.
+        /// empty; a map whose Load event has no handler yet stays empty. An exception is only
+        /// logged, and mre then stays unset.
         /// </summary>
         private void SignIn(string username, string password)
         {
@@ -213,11 +214,14 @@ namespace BRIVIVEL
                     var result = _account.ListItems(guid, sUUID, LIMIT, offset);
 
                     // A null page is checked against the machine's registration end date, so it
-                    // can be reported as an expired account.
+                    // can be reported as an expired account, and null is returned.
                     if (result == null && _machines[guid].RegEndDate < DateTime.Now)
                     {
                         ShowError("Cloud Turtle", "Your Account has expired");
                     }
+
+                    if (result == null)
+                        return null;
 
                     foreach (var itm in result)
                     {
@@ -415,7 +419,7 @@ namespace BRIVIVEL
 
                 // Strips the leading "machine/" segment and then the first ':', giving the path
                 // form passed to GetFileDownloader.
-                var FileSourceToDownload = fileInfo.FileSource.Replace(string.Concat(fileName, '/'), "");
+                var FileSourceToDownload = fileInfo.FileSource.StartsWith(string.Concat(fileName, '/')) ? fileInfo.FileSource.Substring(fileName.Length + 1) : fileInfo.FileSource;
 
                 if (FileSourceToDownload.Contains(":"))
                     FileSourceToDownload = FileSourceToDownload.Remove(FileSourceToDownload.IndexOf(':'), 1);
@@ -438,16 +442,17 @@ namespace BRIVIVEL
 
                 // Closes any stream still open for this destination before reopening it, so the
                 // same file is never held by two streams.
-                if (_streams.ContainsKey(fileInfo.FileDestenation))
-                    CloseStream(fileInfo.FileDestenation);
+                lock (_streams)
+                    if (_streams.ContainsKey(fileInfo.FileDestenation))
+                        CloseStream(fileInfo.FileDestenation);
 
                 var destFileName = fileInfo.FileDestenation;
 
-                // A destination directly under a folder named "temp" is mapped to the %temp%
-                // directory. The real path is remembered in _tempPaths so progress is reported
-                // under the name the caller used.
+                // A destination directly under a folder named "temp" is mapped to the same name in
+                // the %temp% directory. The real path is remembered in _tempPaths so progress is
+                // reported under the name the caller used.
                 if (destFileName.Substring(0, destFileName.LastIndexOf('\\')) == "temp")
-                    destFileName = destFileName.Replace("temp", Environment.GetEnvironmentVariable("temp"));
+                    destFileName = Environment.GetEnvironmentVariable("temp") + destFileName.Substring("temp".Length);
 
                 Stream fileStream;
 
@@ -456,8 +461,9 @@ namespace BRIVIVEL
 
                     fileStream = (new StreamWriter(destFileName, append)).BaseStream;
 
-                    if (destFileName != fileInfo.FileDestenation && !_tempPaths.ContainsKey((fileStream as FileStream).Name))
-                        _tempPaths.Add((fileStream as FileStream).Name, fileInfo.FileDestenation);
+                    lock (this)
+                        if (destFileName != fileInfo.FileDestenation && !_tempPaths.ContainsKey((fileStream as FileStream).Name))
+                            _tempPaths.Add((fileStream as FileStream).Name, fileInfo.FileDestenation);
                 }
                 catch (IOException ex)
                 {
@@ -479,7 +485,8 @@ namespace BRIVIVEL
                     return;
                 }
 
-                _streams.Add(fileInfo.FileDestenation, fileStream);
+                lock (_streams)
+                    _streams.Add(fileInfo.FileDestenation, fileStream);
 
                 // Zero-length files are completed as soon as the empty file is created, without
                 // contacting the server.
@@ -591,11 +598,14 @@ namespace BRIVIVEL
         {
             try
             {
-                if (_streams.ContainsKey(streamName))
+                lock (_streams)
                 {
-                    _streams[streamName].Close();
+                    if (_streams.ContainsKey(streamName))
+                    {
+                        _streams[streamName].Close();
 
-                    _streams.Remove(streamName);
+                        _streams.Remove(streamName);
+                    }
                 }
             }
             catch { }
@@ -666,7 +676,8 @@ namespace BRIVIVEL
         {
             var tmpDic = new Dictionary<string, object>();
 
-            LoadMachinesB(tmpDic);
+            if (LoadMachinesB != null)
+                LoadMachinesB(tmpDic);
 
             // Add throws on a duplicate key, so this relies on the maps being empty when loading.
             foreach (var machine in tmpDic.Keys)
@@ -689,7 +700,8 @@ namespace BRIVIVEL
         {
             var tmpDic = new Dictionary<string, object>();
 
-            LoadItems(tmpDic);
+            if (LoadItems != null)
+                LoadItems(tmpDic);
 
             foreach (var item in tmpDic.Keys)
             {
