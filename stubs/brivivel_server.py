@@ -8,6 +8,8 @@ Usage: python3 stubs/brivivel_server.py PORT DATA_FOLDER
 
 Accounts live in DATA_FOLDER, filled by the tests:
     DATA_FOLDER/<user>/password        the account's password (one line)
+    DATA_FOLDER/<user>/ignore-range    if present, the account's download links ignore "Range" and
+                                       send the whole file, as some servers do
     DATA_FOLDER/<user>/<machine>/...   one folder per backed-up machine, holding its folders and
                                        files as backed up
 Each call's settings carry the user name, a time stamp and HMAC-SHA1(key = Base64(SHA-256(
@@ -190,7 +192,7 @@ def download_link(p):
         raise Fault("File not found")
     link = secrets.token_hex(16)
     with _lock:
-        _links[link] = (path, time.time() + LINK_LIFE)
+        _links[link] = (path, time.time() + LINK_LIFE, os.path.join(DATA, user, "ignore-range"))
     return ("doc", "<Link><ExpiryLink>http://%s/download/%s</ExpiryLink></Link>" % (p["Host"], link))
 
 
@@ -253,7 +255,7 @@ class Handler(BaseHTTPRequestHandler):
         with open(entry[0], "rb") as f:
             content = f.read()
         r = re.fullmatch(r"bytes=(\d+)-", self.headers.get("Range", "").strip())
-        if not r:
+        if not r or os.path.exists(entry[2]):
             return self.send(200, content, "application/octet-stream")
         start = int(r.group(1))
         if start >= len(content):

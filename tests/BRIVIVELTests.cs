@@ -219,6 +219,15 @@ public class BRIVIVELTests : IDisposable
         Assert.Equal(new[] { dir + "\\cancelled.jpg False " + ErrorCodes.NoAccess }, completes);
         Assert.Equal(3, decompressed.Count);
 
+        File.WriteAllText(Path.Combine(home, "ignore-range"), "");
+        cancelled.FileOffset = new FileInfo(Path.Combine(dir, "cancelled.jpg")).Length;
+        b.Download(cancelled);
+        Assert.Equal(photo, File.ReadAllBytes(Path.Combine(dir, "cancelled.jpg")));
+
+        var memory = new MemoryStream();
+        new TALMEREX.BRIVIVEL_Account(user, Password).GetFileDownloader("photo.jpg", "photo.jpg", "0", "1", pc1.StorageClass, "0", false).DownloadToStream(memory, 0);
+        Assert.Equal(photo, memory.ToArray());
+
         Environment.SetEnvironmentVariable("temp", dir);
         b.Download(new FileInformation("PC1/photo.jpg", "temp\\template.jpg", photo.Length, FileInformation.enumFileType.File, DateTime.Now, "L" + pc1.StorageClass, 0));
         Environment.SetEnvironmentVariable("temp", null);

@@ -78,8 +78,19 @@ namespace TALMEREX
                     _isDownloadInProgress = true;
 
                     int bytesRead = 0;
-                    string filename = (writer as FileStream).Name;
+                    string filename = writer is FileStream ? (writer as FileStream).Name : "";
                     byte[] bytes = new byte[2048];
+
+                    // A server that ignores the range answers 200 with the whole file: its first
+                    // _offset bytes, already on disk, are read past and not counted.
+                    if (((HttpWebResponse)_response).StatusCode != HttpStatusCode.PartialContent && _offset > 0)
+                    {
+                        _sizeBytes -= _offset;
+                        long skip = _offset;
+                        while (skip > 0 && (bytesRead = response.Read(bytes, 0, (int)Math.Min(skip, bytes.Length))) > 0)
+                            skip -= bytesRead;
+                    }
+
                     while ((bytesRead = response.Read(bytes, 0, bytes.Length)) > 0)
                     {
                         writer.Write(bytes, 0, bytesRead);
@@ -88,10 +99,12 @@ namespace TALMEREX
                         // further Write on it would throw.
                         if (_bytesDownloaded == _sizeBytes)
                             writer.Close();
-                        ProgressEvent(filename, (_bytesDownloaded + _offset) * 80 / 100, _sizeBytes + _offset, _bytesDownloaded + _offset);
+                        if (ProgressEvent != null)
+                            ProgressEvent(filename, (_bytesDownloaded + _offset) * 80 / 100, _sizeBytes + _offset, _bytesDownloaded + _offset);
                         // The caller's handler runs between chunks and can delay the loop to limit
                         // bandwidth.
-                        ThrotleDownload();
+                        if (ThrotleDownload != null)
+                            ThrotleDownload();
                     }
 
                     _isDownloadInProgress = false;
@@ -110,7 +123,7 @@ namespace TALMEREX
             {
                 // Other failures go to the handler instead of propagating, so the caller must
                 // subscribe to see them.
-                ExceptionThrower((writer as FileStream).Name, ex);
+                ExceptionThrower(writer is FileStream ? (writer as FileStream).Name : "", ex);
             }
             finally
             {

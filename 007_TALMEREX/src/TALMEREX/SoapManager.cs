@@ -5,6 +5,7 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 using System.Xml;
+using System.Security;
 using System.Security.Cryptography;
 using System.Configuration;
 using System.Security.Cryptography.X509Certificates;
@@ -84,9 +85,8 @@ namespace TALMEREX
 
             string auth = GetSHA(password, username, timeStamp);
 
-            // Values are inserted without XML escaping. A username containing "<" or "&" produces
-            // malformed XML.
-            string xml = string.Format("<root><Settings><Username>{0}</Username><Password>{1}</Password><TimeStamp>{2}</TimeStamp><MachineName></MachineName><GUID></GUID><IsOneMachine></IsOneMachine></Settings></root>", username, auth, timeStamp);
+            // The username is XML-escaped, so "<" or "&" in it stays text.
+            string xml = string.Format("<root><Settings><Username>{0}</Username><Password>{1}</Password><TimeStamp>{2}</TimeStamp><MachineName></MachineName><GUID></GUID><IsOneMachine></IsOneMachine></Settings></root>", SecurityElement.Escape(username), auth, timeStamp);
             object[] info = GetUserInfoXML(xml);
             if (info != null)
             {
@@ -149,7 +149,7 @@ namespace TALMEREX
 
                 // GUID selects the machine and the sUUID argument selects the folder. Limit and
                 // pageNumber page through its items.
-                string xml = string.Format("<root><Settings><Username>{0}</Username><Password>{1}</Password><TimeStamp>{2}</TimeStamp><MachineName></MachineName><GUID>{3}</GUID><IsOneMachine></IsOneMachine></Settings></root>", username, auth, timeStamp, sGUID);
+                string xml = string.Format("<root><Settings><Username>{0}</Username><Password>{1}</Password><TimeStamp>{2}</TimeStamp><MachineName></MachineName><GUID>{3}</GUID><IsOneMachine></IsOneMachine></Settings></root>", SecurityElement.Escape(username), auth, timeStamp, sGUID);
                 XmlDocument doc = BrowseRemoteSync_Mobile(sUUID, limit, pageNumber, xml);
                 return XmlParser.GetItems(doc);
             }
@@ -175,9 +175,8 @@ namespace TALMEREX
             }
             catch (Exception)
             {
-                // Failure returns null. GetDownloadLink then throws NullReferenceException when it
-                // reads the result.
-                return null;
+                // Failure is passed on to GetDownloadLink's caller with its own cause.
+                throw;
             }
         }
 
@@ -190,7 +189,7 @@ namespace TALMEREX
             // Key and RelativePath are sent Base64-encoded as UTF-8 bytes. For example, "a"
             // becomes "YQ==". RelativeIndex and VersionNumber are sent as given.
             string xml = string.Format("<root><Settings><Username>{0}</Username><Password>{1}</Password><TimeStamp>{2}</TimeStamp><MachineName></MachineName><GUID>{3}</GUID><Key>{4}</Key><fileHasPath>{5}</fileHasPath><RelativePath>{6}</RelativePath><RelativeIndex>{7}</RelativeIndex><VersionNumber>{8}</VersionNumber><IsOneMachine></IsOneMachine></Settings></root>",
-                    username, auth, timeStamp, sGUID, Convert.ToBase64String(Encoding.UTF8.GetBytes(key)), hasPath.ToString(), Convert.ToBase64String(Encoding.UTF8.GetBytes(relativePath)), relativeIndex, VersionNumber);
+                    SecurityElement.Escape(username), auth, timeStamp, sGUID, Convert.ToBase64String(Encoding.UTF8.GetBytes(key)), hasPath.ToString(), Convert.ToBase64String(Encoding.UTF8.GetBytes(relativePath)), relativeIndex, VersionNumber);
 
             XmlDocument download = GenerateExpiryDownloadLink_Temp(sUUID, xml);
             XmlNodeList nodes = download.GetElementsByTagName("ExpiryLink");
@@ -213,9 +212,9 @@ namespace TALMEREX
             }
             catch (Exception)
             {
-                // A failed search returns null. XmlParser.GetItems then throws on it, so Search
+                // A failed search is passed on to Search's caller with its own cause, so Search
                 // never returns null.
-                return null;
+                throw;
             }
         }
 
@@ -236,7 +235,7 @@ namespace TALMEREX
 
             string auth = GetSHA(password, username, timeStamp);
 
-            string xml = string.Format("<root><Settings><Username>{0}</Username><Password>{1}</Password><TimeStamp>{2}</TimeStamp><MachineName></MachineName><GUID>{3}</GUID><IsOneMachine></IsOneMachine></Settings></root>", username, auth, timeStamp, sGUID);
+            string xml = string.Format("<root><Settings><Username>{0}</Username><Password>{1}</Password><TimeStamp>{2}</TimeStamp><MachineName></MachineName><GUID>{3}</GUID><IsOneMachine></IsOneMachine></Settings></root>", SecurityElement.Escape(username), auth, timeStamp, sGUID);
             XmlDocument doc = SearchRemoteSync(key, limit, pageNumber, xml);
             return XmlParser.GetItems(doc);
         }

@@ -58,9 +58,8 @@ namespace TALMEREX
                 if (!string.IsNullOrEmpty(child.SelectSingleNode("LastActionDate").InnerText))
                     m.LastActionDate = DateTime.FromFileTime(long.Parse(child.SelectSingleNode("LastActionDate").InnerText));
                 
-                // Unlike the fields around it, ProtectionLevel has no empty check, so an empty
-                // value throws FormatException and aborts the whole list.
-                m.ProtectionLevel = int.Parse(child.SelectSingleNode("ProtectionLevel").InnerText);
+                if (!string.IsNullOrEmpty(child.SelectSingleNode("ProtectionLevel").InnerText))
+                    m.ProtectionLevel = int.Parse(child.SelectSingleNode("ProtectionLevel").InnerText);
                 
                 m.Email = child.SelectSingleNode("Email").InnerText;
 
