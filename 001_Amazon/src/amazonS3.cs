@@ -56,7 +56,12 @@ namespace amazon
         
         int _deleteCounter = 1;
 
-        bool _pause = false, _isConflictsFormShow = false;
+        bool _isConflictsFormShow = false;
+        /// <summary>
+        /// Destinations of paused uploads. Pausing closes an upload's stream, so that upload's
+        /// failure is not reported while its destination is here. Use it only under its own lock.
+        /// </summary>
+        readonly HashSet<string> _paused = new HashSet<string>();
         /// <summary>
         /// Part size in bytes, 5,242,880. Upload, resume and progress maths all depend on this same
         /// value.
@@ -331,7 +336,7 @@ namespace amazon
                 // under the target path.
                 if (recursive == false && !string.IsNullOrEmpty(fileInfo.FileDestenation))
                 {
-                    newPath = targetPath + '/' + fileInfo.FileDestenation;
+                    newPath = newTargetPath + fileInfo.FileDestenation;
                 }
 
                 // A non-recursive listing uses the signed HTTP listing, with "/" as the delimiter,
@@ -584,7 +589,7 @@ namespace amazon
                 {
                     // While paused, a failure to open the file gives no completion message,
                     // because a stream closed by pause is expected to fail.
-                    if (_pause == false)
+                    if (IsPaused(fileInfo.FileDestenation) == false)
                         UploadCompleteMSG(fileInfo.FileDestenation, false, ex.Message);
                     return;
                 }
@@ -676,7 +681,7 @@ namespace amazon
 
                 // While paused, closing the stream makes the part upload fail on purpose. That
                 // failure is not reported as a finished upload.
-                if (_pause == false)
+                if (IsPaused(fileInfo.FileDestenation) == false)
                     UploadCompleted(fileInfo.FileDestenation, false, GetErrorCode(ex));
             }
             catch (WebException ex)
@@ -693,7 +698,7 @@ namespace amazon
                     }
                 }
 
-                if (_pause == false)
+                if (IsPaused(fileInfo.FileDestenation) == false)
                     UploadCompleted(fileInfo.FileDestenation, false, ErrorCodes.Connection_Error);
             }
             catch (IOException ex)
@@ -701,7 +706,8 @@ namespace amazon
                 // Log
                 _logger.LogToFile("Amazon -- Upload IOException : " + ex.Message, LogActionStatus.Error, LogActionType.ErrorOccurred);
 
-                if (_pause == false)
+                CloseStream(fileInfo.FileDestenation);
+                if (IsPaused(fileInfo.FileDestenation) == false)
                     UploadCompleted(fileInfo.FileDestenation, false, ErrorCodes.Connection_Error);
             }
             catch (Exception ex)
@@ -709,6 +715,7 @@ namespace amazon
                 //// Log
                 _logger.LogToFile("Amazon -- Upload Exception : " + ex.Message, LogActionStatus.Error, LogActionType.ErrorOccurred);
 
+                CloseStream(fileInfo.FileDestenation);
                 UploadCompleted(fileInfo.FileDestenation, false, ErrorCodes.Unexpected_Error);
             }
         }
@@ -1071,19 +1078,23 @@ namespace amazon
                 ListObjectsRequest request = new ListObjectsRequest()
                     .WithBucketName(bucketName);
 
-                // Only one list call is made before the bucket is deleted. Objects past the first
-                // page of results stay, and the bucket delete then fails.
-                ListObjectsResponse wholeObjectResponse = _client.ListObjects(request);
-                int count = wholeObjectResponse.S3Objects.Count;
-
-                foreach (S3Object s3Object in wholeObjectResponse.S3Objects)
+                // The listing is made again after each page is deleted, until it is no longer
+                // truncated, so every object is gone before the bucket is deleted.
+                ListObjectsResponse wholeObjectResponse;
+                do
                 {
-                    DeleteObjectRequest deleteRequest = new DeleteObjectRequest()
-                        .WithBucketName(bucketName)
-                        .WithKey(s3Object.Key);
+                    wholeObjectResponse = _client.ListObjects(request);
+                    int count = wholeObjectResponse.S3Objects.Count;
 
-                    _client.DeleteObject(deleteRequest);
-                }
+                    foreach (S3Object s3Object in wholeObjectResponse.S3Objects)
+                    {
+                        DeleteObjectRequest deleteRequest = new DeleteObjectRequest()
+                            .WithBucketName(bucketName)
+                            .WithKey(s3Object.Key);
+
+                        _client.DeleteObject(deleteRequest);
+                    }
+                } while (wholeObjectResponse.IsTruncated == true);
 
                 // Simply delete the bucket.
                 DeleteBucketRequest bucketRequest = new DeleteBucketRequest()
@@ -2329,9 +2340,9 @@ namespace amazon
             GetPreSignedUrlRequest request = new GetPreSignedUrlRequest().WithBucketName(bucketName).WithExpires(DateTime.Now.AddMinutes(2));
             string url = _client.GetPreSignedURL(request);
             // The pre-signed URL is cut just before its "?", and one more character, the last path
-            // character, is dropped. The scheme is forced to http, so the result is the bare
+            // character, is dropped. The scheme follows the SSL choice, so the result is the bare
             // bucket address.
-            return url.Substring(0, url.IndexOf('?') - 1).Replace("https://", "http://");
+            return url.Substring(0, url.IndexOf('?') - 1);
         }
         #endregion
 
@@ -2534,9 +2545,10 @@ namespace amazon
         {
             try
             {
-                // Upload failures are silent while this flag is set, because pausing works by
-                // closing the upload stream.
-                _pause = true;
+                // This upload's failures are silent while its destination is marked paused,
+                // because pausing works by closing the upload stream.
+                lock (_paused)
+                    _paused.Add(fileInfo.FileDestenation);
             }
             catch (AmazonS3Exception)
             {
@@ -2565,7 +2577,8 @@ namespace amazon
         void ResumeUpload(FileInformation fileInfo)
         {
             mre.WaitOne();
-            _pause = false;
+            lock (_paused)
+                _paused.Remove(fileInfo.FileDestenation);
 
             try
             {
@@ -2605,7 +2618,7 @@ namespace amazon
 
                     // If there is no pending multipart upload for this key, nothing can be
                     // resumed, so a full upload starts from the beginning instead.
-                    if (multipartUploadsResponse.MultipartUploads.Count == 0)
+                    if (!multipartUploadsResponse.MultipartUploads.Exists(mpUpload => mpUpload.Key == realKey))
                     {
                         // This full upload is started while the source stream is still registered.
                         // Upload closes that stream first, then opens its own.
@@ -2731,7 +2744,7 @@ namespace amazon
                     }
                 }
 
-                if (_pause == false)
+                if (IsPaused(fileInfo.FileDestenation) == false)
                     UploadCompleted(fileInfo.FileDestenation, false, GetErrorCode(ex));
             }
             catch (WebException ex)
@@ -2748,7 +2761,7 @@ namespace amazon
                     }
                 }
 
-                if (_pause == false)
+                if (IsPaused(fileInfo.FileDestenation) == false)
                     UploadCompleted(fileInfo.FileDestenation, false, ErrorCodes.Connection_Error);
             }
             catch (IOException ex)
@@ -2772,7 +2785,7 @@ namespace amazon
                     }
                 }
 
-                if (_pause == false)
+                if (IsPaused(fileInfo.FileDestenation) == false)
                     UploadCompleted(fileInfo.FileDestenation, false, ErrorCodes.Unexpected_Error);
             }
         }
@@ -2956,6 +2969,12 @@ namespace amazon
                 bucketName, prefix, "%2f");
         }
 
+        bool IsPaused(string destination)
+        {
+            lock (_paused)
+                return _paused.Contains(destination);
+        }
+
         string GetRealPath(string key)
         {
             string realKey = getPrefix(key);
@@ -3031,13 +3050,10 @@ namespace amazon
                 {
                     // Upload progress for the whole file is the bytes of all earlier parts plus
                     // the bytes sent so far in this part. Example: in part 3, with 1,000,000 bytes
-                    // of it sent, the total is 2 × 5,242,880 + 1,000,000 = 11,485,760. A
-                    // full-length total is reported as a completed upload, not as progress.
+                    // of it sent, the total is 2 × 5,242,880 + 1,000,000 = 11,485,760. Completion
+                    // is reported by the upload once the service has joined the parts.
                     transferred = (long)(partNumber - 1) * PartSize + e.TransferredBytes;
-                    if (transferred != totalSize)
-                        UploadProgress(fileName, transferred, totalSize, transferred);
-                    else
-                        UploadComplete(fileName, true, ErrorCodes.NoErrors);
+                    UploadProgress(fileName, transferred, totalSize, transferred);
 
                     // The throttle callback runs inside the progress lock after every progress
                     // event. Concurrent part uploads therefore report and throttle one at a time.
@@ -3101,10 +3117,10 @@ namespace amazon
         List<FileInformation> List(string bucketName, string prfx, string marker)
         {
             mre.WaitOne();
-            string lims = "prefix=" + prfx;
+            string lims = "prefix=" + Uri.EscapeDataString(prfx);
             HttpWebRequest request = null;
             HttpWebResponse response = null;
-            string fi = lims + (string.IsNullOrEmpty(marker) ? "" : "&marker=" + marker);
+            string fi = lims + (string.IsNullOrEmpty(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
 
             string url = GetBucketURL(bucketName);
             // The bucket name is swapped out and back in so the URL can be rebuilt around the
@@ -3228,6 +3244,12 @@ namespace amazon
             catch (Exception e)
             {
                 throw e;
+            }
+            finally
+            {
+                // The response is closed on every path, so its connection goes back to the pool.
+                if (response != null)
+                    response.Close();
             }
         }
 
