@@ -236,6 +236,13 @@ public class AmazonTests
 
         List<FileInformation> all = host.List(b, FileInformation.enumFileType.Bucket, true);
         Assert.Equal(new[] { "a.txt", "dir/", "dir/b.txt", "dir/sub/c.txt" }, all.Skip(1).Select(f => f.FileSource));
+
+        // The next page at the bucket root starts after the last name of the page before.
+        List<FileInformation> next = host.S3.List(new FileInformation { FileSource = b, FileType = FileInformation.enumFileType.Bucket, FileDestenation = "a.txt" }, false);
+        Assert.Equal(new[] { "dir" }, next.Skip(1).Select(f => f.FileSource));
+
+        // With SSL chosen the folder listing keeps to it, so it does not reach the plain-HTTP stand-in.
+        Assert.Null(new Host(new amazonS3(Key, Secret, true, new LogSettings(), Smtp)).List(b + "/dir", FileInformation.enumFileType.Folder, false));
     }
 
     [Fact]
@@ -273,6 +280,10 @@ public class AmazonTests
         host.S3.Upload(file);
         Assert.True(pausedAt > 0);
         Assert.Equal(0, host.Count("UploadComplete"));
+
+        // While it is paused, another upload's failure is still reported.
+        host.S3.Upload(new FileInformation { FileSource = TempDir() + "/missing.bin", FileDestenation = b + "/missing.bin" });
+        Assert.True(host.Has("UploadCompleteMSG " + b + "/missing.bin False"));
 
         file.FileOffset = pausedAt;
         host.S3.Resume(file, FileInformation.enumActionType.Upload);
@@ -318,6 +329,10 @@ public class AmazonTests
         Assert.Equal(new[] { "33 NoErrors", "66 NoErrors", "100 NoErrors" }, host.Events.Where(e => e.StartsWith("Deleted")).Select(e => string.Join(" ", e.Split(' ').Skip(2))));
         Assert.Equal(new[] { "keep.txt" }, host.List(b, FileInformation.enumFileType.Bucket, true).Skip(1).Select(f => f.FileSource));
 
+        // The bucket holds more than one page of objects.
+        using (WebClient web = new WebClient())
+            for (int i = 0; i < 1000; i++)
+                web.UploadData("http://" + b + ".s3.amazonaws.com/many/" + i, "PUT", new byte[0]);
         host.S3.Delete(new List<FileInformation> { Bucket(b) });
         WaitFor(() => host.Has("Deleted " + b + " 100 NoErrors"), "bucket delete reported");
         Assert.DoesNotContain(b, host.List("", FileInformation.enumFileType.Bucket, false).Select(f => f.FileSource));
