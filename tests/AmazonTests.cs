@@ -132,6 +132,15 @@ public class AmazonTests
         }
     }
 
+    /// <summary>Puts 1000 empty objects, many/0 to many/999, straight to the service, so the
+    /// bucket holds more than one page of objects.</summary>
+    static void Fill(string bucket)
+    {
+        using (WebClient web = new WebClient())
+            for (int i = 0; i < 1000; i++)
+                web.UploadData("http://" + bucket + ".s3.amazonaws.com/many/" + i, "PUT", new byte[0]);
+    }
+
     static void WaitFor(Func<bool> done, string what)
     {
         for (int i = 0; i < 600 && !done(); i++)
@@ -329,10 +338,7 @@ public class AmazonTests
         Assert.Equal(new[] { "33 NoErrors", "66 NoErrors", "100 NoErrors" }, host.Events.Where(e => e.StartsWith("Deleted")).Select(e => string.Join(" ", e.Split(' ').Skip(2))));
         Assert.Equal(new[] { "keep.txt" }, host.List(b, FileInformation.enumFileType.Bucket, true).Skip(1).Select(f => f.FileSource));
 
-        // The bucket holds more than one page of objects.
-        using (WebClient web = new WebClient())
-            for (int i = 0; i < 1000; i++)
-                web.UploadData("http://" + b + ".s3.amazonaws.com/many/" + i, "PUT", new byte[0]);
+        Fill(b);
         host.S3.Delete(new List<FileInformation> { Bucket(b) });
         WaitFor(() => host.Has("Deleted " + b + " 100 NoErrors"), "bucket delete reported");
         Assert.DoesNotContain(b, host.List("", FileInformation.enumFileType.Bucket, false).Select(f => f.FileSource));
@@ -414,8 +420,10 @@ public class AmazonTests
         Assert.Contains("Log Delivery,False,False,False,True,False", Rows(host.S3.GetACL(File(b + "/dir/x.txt"))));
         Assert.Contains("Log Delivery,False,False,False,False,False", Rows(host.S3.GetACL(File(b + "/dir-old/z.txt"))));
 
+        Fill(b);
         Assert.Equal("Done", host.S3.SetACL(Bucket(b), Grant(host.S3.GetACL(Bucket(b)), "Authenticated Users", 2), true));
         Assert.Contains("Authenticated Users,False,True,False,False,False", Rows(host.S3.GetACL(Bucket(b))));
+        Assert.Contains("Authenticated Users,False,True,False,False,False", Rows(host.S3.GetACL(File(b + "/many/999"))));
         Assert.Contains("Authenticated Users,False,True,False,False,False", Rows(host.S3.GetACL(File(b + "/dir/x.txt"))));
         Assert.Contains("Authenticated Users,False,True,False,False,False", Rows(host.S3.GetACL(File(b + "/k.txt"))));
     }

@@ -1736,21 +1736,30 @@ namespace amazon
 
                 _client.SetACL(request);
 
-                // When the flag is set, the bucket's ACL is also written to every object from a
-                // single list call. Only the first page of objects is covered.
+                // When the flag is set, the bucket's ACL is also written to every object, page by
+                // page, until the listing is no longer truncated.
                 if (flag)
                 {
                     ListObjectsRequest listObjectsRequest = new ListObjectsRequest().WithBucketName(bucketName);
-                    ListObjectsResponse listWholeObjectResponse = _client.ListObjects(listObjectsRequest);
-
-                    foreach (S3Object s3Object in listWholeObjectResponse.S3Objects)
+                    ListObjectsResponse listWholeObjectResponse;
+                    do
                     {
-                        SetACLRequest setACL = new SetACLRequest()
-                        .WithACL(ACL)
-                        .WithBucketName(bucketName)
-                        .WithKey(s3Object.Key);
-                        _client.SetACL(setACL);
-                    }
+                        listWholeObjectResponse = _client.ListObjects(listObjectsRequest);
+
+                        foreach (S3Object s3Object in listWholeObjectResponse.S3Objects)
+                        {
+                            SetACLRequest setACL = new SetACLRequest()
+                            .WithACL(ACL)
+                            .WithBucketName(bucketName)
+                            .WithKey(s3Object.Key);
+                            _client.SetACL(setACL);
+                        }
+
+                        if (listWholeObjectResponse.IsTruncated == true)
+                            listObjectsRequest.Marker = listWholeObjectResponse.NextMarker;
+                        else
+                            listObjectsRequest = null;
+                    } while (listObjectsRequest != null);
                 }
             }
             catch (Exception ex)
