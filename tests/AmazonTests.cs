@@ -331,6 +331,11 @@ public class AmazonTests
         host.S3.Download(rest);
         Assert.True(host.Has("DownloadComplete " + rest.FileDestenation + " True NoErrors"));
         Assert.Equal(data, System.IO.File.ReadAllBytes(dir + "/down/part.bin"));
+
+        Environment.SetEnvironmentVariable("temp", dir);
+        host.S3.Download(new FileInformation { FileSource = b + "/dir/big.bin", FileDestenation = "temp\\template.bin", FileSize = data.Length });
+        Environment.SetEnvironmentVariable("temp", null);
+        Assert.Equal(data, System.IO.File.ReadAllBytes(dir + "/template.bin"));
     }
 
     [Fact]

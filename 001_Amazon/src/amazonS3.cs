@@ -742,7 +742,7 @@ namespace amazon
             // A destination folder named just "temp" is mapped to the system temp folder. Events
             // still report the original path.
             if(destFileName.Substring(0, destFileName.LastIndexOf('\\')) == "temp")
-                destFileName = destFileName.Replace("temp", Environment.GetEnvironmentVariable("temp"));
+                destFileName = Environment.GetEnvironmentVariable("temp") + destFileName.Substring("temp".Length);
 
             string destFolderName = destFileName.Substring(0, destFileName.LastIndexOf('\\'));
 
