@@ -34,9 +34,7 @@ public class BrasavexTests : IDisposable
     BrasavexClass Connect(string user = User, string password = Password)
     {
         BrasavexClass b = SignIn(user, password);
-        // A sign-in that fails leaves the connector's calls waiting for good, hence the bound.
-        System.Threading.Tasks.Task<List<FileInformation>> root = System.Threading.Tasks.Task.Run(() => b.List(Item("", "", FT.FOLDER), false));
-        Assert.True(root.Wait(30000) && root.Result != null, "no sign-in");
+        Assert.True(b.List(Item("", "", FT.FOLDER), false) != null, "no sign-in");
         return b;
     }
 
@@ -182,6 +180,26 @@ public class BrasavexTests : IDisposable
         return false;
     }
 
+    /// <summary>Presses OK on an open message box without a caption, as errors are shown.</summary>
+    static bool Ok()
+    {
+        foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Visible && x.Text == "").ToArray())
+            foreach (Button ok in All(f).OfType<Button>().Where(x => x.Text.Replace("&", "") == "OK"))
+            {
+                Post(ok, ok.PerformClick);
+                return true;
+            }
+        return false;
+    }
+
+    /// <summary>Runs call on another thread and gives its result, failing if it takes over 30 s.</summary>
+    static T Within<T>(Func<T> call)
+    {
+        System.Threading.Tasks.Task<T> task = System.Threading.Tasks.Task.Run(call);
+        Assert.True(task.Wait(30000), "no answer");
+        return task.Result;
+    }
+
     [Fact]
     public void SignInWithDetailsOrTheLoginDialogAndAWrongPasswordIsShown()
     {
@@ -208,8 +226,20 @@ public class BrasavexTests : IDisposable
         Assert.True(Logged("LoginDone|Shown name") && Logged("SaveMaskSate|True"));
         Assert.NotNull(b.List(Item("", "", FT.FOLDER), false));
 
-        SignIn(User, "wrong");
+        // Without a session, a connector's calls fail at once rather than wait for one.
+        BrasavexClass wrong = SignIn(User, "wrong");
         WaitFor(() => Logged("ShowError|Login failed|Login failed may be username or password not correct .!"));
+        Assert.Equal("", Within(() => wrong.GetExpiredURL(Item("a.txt", "", FT.FILE), DateTime.Now.AddDays(1))));
+        BrasavexClass cancelled = new BrasavexClass(new LogSettings());
+        Attach(cancelled);
+        Drive(() =>
+        {
+            FormLogin f = Open<FormLogin>();
+            if (f != null) Post(f, Get<Button>(f, "btnCancel").PerformClick);
+            return f != null;
+        });
+        cancelled.New(true, new LogSettings());
+        Assert.Null(Within(() => cancelled.List(Item("", "", FT.FOLDER), false)));
     }
 
     [Fact]
@@ -292,6 +322,12 @@ public class BrasavexTests : IDisposable
         Assert.True(Logged("UploadComplete|" + run + "/big.bin|True|NO_ERROR"));
         Assert.Contains("UploadProgress|" + run + "/big.bin|" + data.Length + "|" + data.Length, log);
         Assert.Equal(data, Fetch(again.GetExpiredURL(Item(run + "/big.bin", "", FT.FILE), DateTime.Now.AddHours(1))));
+
+        // Resumed once its local file is gone, an upload fails once and ends.
+        FileInformation gone = Item(Path.Combine(local, "gone.bin"), run + "/gone.bin", FT.FILE, 10);
+        Within(() => { again.Resume(gone, Act.UPLOAD); return 0; });
+        Assert.Single(log, e => e.StartsWith("UploadComplete|" + run + "/gone.bin|"));
+        Assert.True(Logged("UploadComplete|" + run + "/gone.bin|False|" + ErrorCodes.WEB_CONNECTION));
     }
 
     [Fact]
@@ -319,6 +355,12 @@ public class BrasavexTests : IDisposable
         b.Resume(down, Act.DOWNLOAD);
         Assert.True(Logged("DownloadComplete|" + dest + "|True|NO_ERROR"));
         Assert.Equal(data, System.IO.File.ReadAllBytes(dest));
+
+        // Resumed once more, the complete copy is reported done at once and left closed.
+        down.FileOffset = data.Length;
+        b.Resume(down, Act.DOWNLOAD);
+        Assert.Equal(2, log.Count(e => e == "DownloadComplete|" + dest + "|True|NO_ERROR"));
+        new FileStream(dest, FileMode.Open, FileAccess.Write).Dispose();
     }
 
     [Fact]
@@ -428,11 +470,34 @@ public class BrasavexTests : IDisposable
                 All(form).OfType<TextBox>().Single(x => x.Visible).Text = "Blue";
                 Post(form, ((Button)row("Save")).PerformClick);
             }),
+            // A delete the service fails (the file is gone) keeps the rows; once the file is back
+            // with the same metadata, the delete takes the right entry.
+            at("Color,Shape", () =>
+            {
+                check.DeleteFiles(new[] { "/" + run + "/m.txt" });
+                Post(form, ((Button)row("Delete")).PerformClick);
+            }), Yes, Ok, () =>
+            {
+                Put(b, run + "/m.txt", Bytes(3));
+                file().SetMetadata(new[] { new GartaZo.MetadataInfo("Color", "Blue"), new GartaZo.MetadataInfo("Shape", "Round") });
+                return true;
+            },
             at("Color,Shape", () => Post(form, ((Button)row("Delete")).PerformClick)), Yes,
             at("Shape", () => Post(form, tool("btnDeleteAll").PerformClick)), Yes,
             at("", () => form.Close()));
         b.Metadata(Item("/" + run + "/m.txt", "", FT.FILE));
-        Assert.Equal(new[] { "Color : Red", "Color : Red,Shape : Round", "Color : Blue,Shape : Round", "Shape : Round", "" }, seen);
+        Assert.Equal(new[] { "Color : Red", "Color : Red,Shape : Round", "Color : Blue,Shape : Round", "Color : Blue,Shape : Round", "Shape : Round", "" }, seen);
+
+        // The dialog for a file whose folder the service lacks shows the error and stays open.
+        bool shown = false;
+        Drive(() => shown = Ok(), () =>
+        {
+            if (Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Text == "")) return false;
+            Open<FormMetaDataManager>().Close();
+            return true;
+        });
+        b.Metadata(Item("/" + run + "-gone/m.txt", "", FT.FILE));
+        Assert.True(shown);
     }
 
     [Fact]

@@ -106,16 +106,14 @@ namespace Brasavex
                 _applicationName = accountDetails[4];
                 _applicationKey = accountDetails[5];
                 account = new Session(_applicationKey, _username, _password, _applicationName);
-                // mre is released only after a Session has been built. Every caller that waits on
-                // mre blocks until this point or until CheckSessionEXP sets it.
+                // mre is released once a Session has been built. Every caller that waits on mre
+                // blocks until this point or until CheckSessionEXP sets it.
                 mre.Set();
             }
             catch (BrasavexException nEX)
             {
                 _logger.LogToFile("Brasavex -- Login BrasavexException : " + nEX.Message, LogActionStatus.ERR, LogActionType.ERROR_MESSAGE);
 
-                // On failure mre stays unset, so later calls that wait on mre without first
-                // finding account null and calling CheckSessionEXP block forever.
                 Failed = true;
                 ShowError.Invoke("Login failed", "Login failed may be username or password not correct .!");
             }
@@ -135,6 +133,9 @@ namespace Brasavex
             }
             finally
             {
+                // On failure mre is released too, with account still null, so later calls fail
+                // at once instead of waiting for a session that never comes.
+                mre.Set();
                 _logger.LogToFile("Brasavex -- Exit to Login", LogActionStatus.END, LogActionType.CONSOLE);
             }
         }
@@ -194,6 +195,12 @@ namespace Brasavex
 
                 _logger.LogToFile("Brasavex -- Login2 Exception : " + e.Message, LogActionStatus.ERR, LogActionType.ERROR_MESSAGE);
             }
+            finally
+            {
+                // A cancelled or failed login releases mre too, with account still null, so later
+                // calls fail at once instead of waiting for a session that never comes.
+                mre.Set();
+            }
         }
 
         /// <summary>
@@ -209,7 +216,8 @@ namespace Brasavex
                 if (account == null)
                 {
                     // When account is null, this rebuilds the Session from the stored credentials
-                    // and sets mre, so the wait below does not block on a session that never came.
+                    // and sets mre. If it cannot, the wait below lasts until the sign-in ends, which
+                    // releases mre whether it worked or not.
                     CheckSessionEXP();
                 }
                 mre.WaitOne();
@@ -638,10 +646,6 @@ namespace Brasavex
                 {
                     UploadComplete.Invoke(fileInfo.FileDestenation, false, ErrorCodes.WEB_CONNECTION);
                 }
-                // After reporting the failure, an IOException starts the upload again at once,
-                // even when the file is empty. Every further IOException repeats this, with no
-                // limit and no check of _pause.
-                Upload(fileInfo);
             }
             catch (NullReferenceException ex)
             {
@@ -719,11 +723,11 @@ namespace Brasavex
                     Directory.CreateDirectory(filePath);
                 }
                 string file = fileInfo.FileDestenation;
-                // A destination of the form "temp\\name" is redirected to the %temp% folder.
-                // Replace changes every "temp" in the string, not only the leading folder.
+                // A destination of the form "temp\\name" is redirected to the %temp% folder. Only
+                // the leading folder is replaced, so a "temp" inside the name stays.
                 if (file.Substring(0, file.LastIndexOf('\\')) == "temp")
                 {
-                    file = file.Replace("temp", Environment.GetEnvironmentVariable("temp"));
+                    file = Environment.GetEnvironmentVariable("temp") + file.Substring("temp".Length);
 
                 }
                 Stream fileStream = new MemoryStream();
@@ -748,18 +752,20 @@ namespace Brasavex
                     // offset 0 also meets this test.
                     if (fileInfo.FileOffset == fileInfo.FileSize)
                     {
+                        // Nothing has been added to _streams under this key yet, so the stream
+                        // opened above is closed here directly, before completion is reported.
+                        fileStream.Close();
                         DownloadComplete.Invoke(fileInfo.FileDestenation, true, ErrorCodes.NO_ERROR);
-                        // Nothing has been added to _streams under this key yet, so this call does
-                        // not close the stream opened above.
-                        CloseStream(fileInfo.FileDestenation);
                         return;
                     }
                     // For temp redirects, the real temp path is mapped back to the caller's name,
                     // so progress events from the SDK, which carry the real path, are reported
                     // under the name the caller knows.
+                    // progressLock is the lock DownloadFileProgress reads the map under.
                     if (file != fileInfo.FileDestenation)
-                        if (!_tempPaths.ContainsKey(((fileStream as FileStream).Name)))
-                            _tempPaths.Add(((fileStream as FileStream).Name), fileInfo.FileDestenation);
+                        lock (progressLock)
+                            if (!_tempPaths.ContainsKey(((fileStream as FileStream).Name)))
+                                _tempPaths.Add(((fileStream as FileStream).Name), fileInfo.FileDestenation);
 
                 }
                 catch (IOException ex)
@@ -796,8 +802,7 @@ namespace Brasavex
                 downloader.Sleeper -= new FileDownloader.VoidDelegate(ThrotleDownloadC);
                 downloader.ProgressEvent -= new FileDownloader.Progress(DownloadFileProgress);
 
-                // DownloadFileProgress may already have raised DownloadComplete when transferred
-                // reached totalSize, so completion can be reported twice.
+                // Completion is reported here alone, once the stream is closed.
                 DownloadComplete.Invoke(fileInfo.FileDestenation, true, ErrorCodes.NO_ERROR);
             }
             catch (BrasavexException nEX)
@@ -1424,9 +1429,6 @@ namespace Brasavex
                 {
                     UploadComplete.Invoke(fileInfo.FileDestenation, false, ErrorCodes.WEB_CONNECTION);
                 }
-                // As in Upload, an IOException retries at once with no limit and no check of
-                // _pause.
-                ResumeUpload(fileInfo);
             }
             catch (NullReferenceException ex)
             {
@@ -1503,7 +1505,7 @@ namespace Brasavex
 
         /// <summary>
         /// FOLDER creates the folder in its parent. CHILD_ACCONT opens the child account dialog.
-        /// Errors other than an expired session and "already exists" (70008) are swallowed.
+        /// An expired session is rebuilt and the call retried; other errors go to ShowError.
         /// </summary>
         public override void Create(FileInformation fileInfo)
         {
@@ -1564,10 +1566,11 @@ namespace Brasavex
                     // sFile keeps its last value, so the message shows the folder's own name.
                     ShowError.Invoke("Cloud Turtle", "The folder [" + sFile.Substring(sFile.LastIndexOf('/') + 1) + "] already exist!");
                 }
+                else ShowError.Invoke("Cloud Turtle", nEX.Message);
             }
             catch
             {
-
+                ShowError.Invoke("Error !", "There is error.!");
             }
         }
 
@@ -1830,8 +1833,8 @@ namespace Brasavex
             ThrotlDownload.Invoke();
         }
         /// <summary>
-        /// Progress reporting also serves as download completion. When transferred equals
-        /// totalSize, DownloadComplete is raised instead of a final progress event.
+        /// Every step, the last one too, is reported as progress; Download reports completion once
+        /// the file is closed.
         /// </summary>
         private void DownloadFileProgress(string fileName, long transferred, long totalSize, long downloadedBuffer)
         {
@@ -1840,14 +1843,7 @@ namespace Brasavex
                 //if file is temp, but has a destination path then invoke with the destenation path
                 if (_tempPaths.ContainsKey(fileName))
                     fileName = _tempPaths[fileName];
-                if (transferred == totalSize)
-                {
-                    DownloadComplete.Invoke(fileName, true, ErrorCodes.NO_ERROR);
-                }
-                else
-                {
-                    DownloadProgress.Invoke(fileName, transferred, totalSize, downloadedBuffer);
-                }
+                DownloadProgress.Invoke(fileName, transferred, totalSize, downloadedBuffer);
             }
         }
 
@@ -2015,8 +2011,8 @@ namespace Brasavex
 
         /// <summary>
         /// Rebuilds the Session from the stored credentials and checks it with a root listing
-        /// before mre is released. A failure leaves mre as it was, and anything waiting on it keeps
-        /// waiting.
+        /// before mre is released. A failure leaves mre as it was: a sign-in still running releases
+        /// it when it ends, and one that has ended, even failed, has already released it.
         /// </summary>
         private void CheckSessionEXP()
         {
@@ -2035,8 +2031,9 @@ namespace Brasavex
             {
                 if (nEX.ErrorCode == 80006)
                 {
-                    // On 80006 a Session is rebuilt once more, but mre is not set on this path.
+                    // On 80006 a Session is rebuilt once more, and mre is released for it.
                     account = new Session(_applicationKey, _username, _password, _applicationName);
+                    mre.Set();
                 }
             }
             catch

@@ -220,6 +220,7 @@ namespace Brasavex
                 _metadatInfos = metadataInfos.ToArray();
                 Reset();
             }
+            formNewMetadata.Dispose();
         }
 
         #endregion
@@ -288,15 +289,17 @@ namespace Brasavex
         {
             try
             {
-                // Overwrites the slot at the entry's position in _indexer, which is also its
-                // position in _metadatInfos, then sends the whole array. Save and Cancel are
-                // disabled only after the call succeeds. On an exception they stay enabled so the
-                // user can retry.
-                _metadatInfos[_indexer.IndexOf(_active)] = new MetadataInfo(_active, _txtBoxes[_active].Text);
+                // Overwrites, in a copy, the slot at the entry's position in _indexer, which is also
+                // its position in _metadatInfos, then sends the whole copy. The copy becomes the
+                // stored array, and Save and Cancel are disabled, only after the call succeeds. On
+                // an exception they stay enabled so the user can retry or cancel.
+                MetadataInfo[] metadataInfos = (MetadataInfo[])_metadatInfos.Clone();
+                metadataInfos[_indexer.IndexOf(_active)] = new MetadataInfo(_active, _txtBoxes[_active].Text);
                 if (_isFolder)
-                    _folder.SetMetadata(_metadatInfos);
+                    _folder.SetMetadata(metadataInfos);
                 else
-                    _file.SetMetadata(_metadatInfos);
+                    _file.SetMetadata(metadataInfos);
+                _metadatInfos = metadataInfos;
                 _btnsCancel[_active].Enabled = _btnsSave[_active].Enabled = false;
             }
             catch (Exception ex)
@@ -324,15 +327,17 @@ namespace Brasavex
                 {
                     List<MetadataInfo> metadataInfos = new List<MetadataInfo>();
                     metadataInfos.AddRange(_metadatInfos);
-                    // The entry is removed by position, using the same index mapping as Save.
+                    // The entry is removed by position, using the same index mapping as Save. The
+                    // array is replaced only once the service has taken the delete, so on an
+                    // exception it still matches the rows shown.
                     metadataInfos.Remove(metadataInfos[_indexer.IndexOf(_active)]);
-                    _metadatInfos = metadataInfos.ToArray();
 
                     if (_isFolder)
                         _folder.DeleteMetadata(new string[] { _active });
                     else
                         _file.DeleteMetadata(new string[] { _active });
 
+                    _metadatInfos = metadataInfos.ToArray();
                     Reset();
                 }
             }
@@ -379,31 +384,44 @@ namespace Brasavex
         }
 
         /// <summary>
-        /// Runs on a worker thread. Results reach the controls only through Invoke.
+        /// Runs on a worker thread. Results reach the controls only through Invoke. A failure, such
+        /// as a service or network error or the form closed before the results came, is caught
+        /// here so it cannot end the application; an open form shows its message.
         /// </summary>
         private void First()
         {
-            if (_fileInf.FileType == FileInformation.enumFileType.Folder)
+            try
             {
-                Folder folder = _account.GetFolder(_fileInf.FileSource, PAGE_NUMBER, PAGE_SIZE, FOLDER_SORT_CODE, SHOULD_SORT_DESCENDING);
-                MetadataInfo[] inf = folder.GetMetadata();
-                this.Invoke(new ShowMetaFolderDelegate(ShowMetaFolder), folder, inf);
+                if (_fileInf.FileType == FileInformation.enumFileType.Folder)
+                {
+                    Folder folder = _account.GetFolder(_fileInf.FileSource, PAGE_NUMBER, PAGE_SIZE, FOLDER_SORT_CODE, SHOULD_SORT_DESCENDING);
+                    MetadataInfo[] inf = folder.GetMetadata();
+                    this.Invoke(new ShowMetaFolderDelegate(ShowMetaFolder), folder, inf);
+                }
+                else if (_fileInf.FileType == FileInformation.enumFileType.File)
+                {
+                    // For "/a/b/c.txt" the folder is "/a/b" and the file name is "c.txt". A path
+                    // without '/' makes GetFolderName throw ArgumentOutOfRangeException.
+                    string folderName = GetFolderName(_fileInf.FileSource);
+                    string fileName = _fileInf.FileSource.Substring(folderName.Length + 1);
+                    Folder folder = _account.GetFolder(folderName, PAGE_NUMBER, PAGE_SIZE, FOLDER_SORT_CODE, SHOULD_SORT_DESCENDING);
+                    // The pages, 500 files each, are searched in turn until the name matches or a page
+                    // holds no files. If no name matches, nothing is invoked, and the loading label
+                    // and the disabled toolbar remain.
+                    for (int page = PAGE_NUMBER; folder.Files.Count != 0; folder = _account.GetFolder(folderName, ++page, PAGE_SIZE, FOLDER_SORT_CODE, SHOULD_SORT_DESCENDING))
+                        foreach (GartaZo.File file in folder.Files)
+                            if (file.Name == fileName)
+                            {
+                                MetadataInfo[] meta = file.GetMetadata();
+                                this.Invoke(new ShowMetaFileDelegate(ShowMetaFile), file, meta);
+                                return;
+                            }
+                }
             }
-            else if (_fileInf.FileType == FileInformation.enumFileType.File)
+            catch (Exception ex)
             {
-                // For "/a/b/c.txt" the folder is "/a/b" and the file name is "c.txt". A path
-                // without '/' makes GetFolderName throw ArgumentOutOfRangeException.
-                string folderName = GetFolderName(_fileInf.FileSource);
-                string fileName = _fileInf.FileSource.Substring(folderName.Length + 1);
-                Folder folder = _account.GetFolder(folderName, PAGE_NUMBER, PAGE_SIZE, FOLDER_SORT_CODE, SHOULD_SORT_DESCENDING);
-                // Only files returned on page 1, at most 500, are searched. If no name matches,
-                // nothing is invoked, and the loading label and the disabled toolbar remain.
-                foreach (GartaZo.File file in folder.Files)
-                    if (file.Name == fileName)
-                    {
-                        MetadataInfo[] meta = file.GetMetadata();
-                        this.Invoke(new ShowMetaFileDelegate(ShowMetaFile), file, meta);
-                    }
+                try { this.Invoke(new MethodInvoker(delegate { MessageBox.Show(ex.Message); })); }
+                catch { }
             }
         }
 
