@@ -2,7 +2,8 @@
 "BrasavexUrl" points Transport at it): the REST commands that Transport posts below /ws/ (plain
 http, 127.0.0.1 port 80), the upload node that Uploader sends its chunked multipart uploads to
 (https, 127.0.0.1 port 443), and the download links it hands out (GET on port 80, honouring
-"Range: bytes=N-"). Every reply is the XML that GartaZo's parsers read: a Response root with
+"Range: bytes=N-"; for a file whose name starts with "cut-" the link announces the whole length
+but sends half of it and closes the connection, as a connection lost mid-download does). Every reply is the XML that GartaZo's parsers read: a Response root with
 ResponseCode (0 on success) and ErrorMessage, the listed items' FSItemAttributes elements,
 MetadataInfo elements, and the UploadNode's IPAddress and AccessToken.
 
@@ -453,6 +454,14 @@ class RestHandler(Handler):
         if data is None:
             return self.send(404, b"Link not found or expired")
         headers = [("Content-Type", "application/octet-stream"), ("Accept-Ranges", "bytes")]
+        if link[1][-1].startswith("cut-"):  # a connection lost halfway: half the bytes, then closed
+            self.send_response(200)
+            for k, v in headers + [("Content-Length", str(len(data)))]:
+                self.send_header(k, v)
+            self.end_headers()
+            self.wfile.write(data[:len(data) // 2])
+            self.close_connection = True
+            return
         r = re.match(r"^bytes=(\d+)-$", self.headers.get("Range", "").strip())
         if not r or not data:
             return self.send(200, data, headers)

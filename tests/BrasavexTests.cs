@@ -361,6 +361,12 @@ public class BrasavexTests : IDisposable
         b.Resume(down, Act.DOWNLOAD);
         Assert.Equal(2, log.Count(e => e == "DownloadComplete|" + dest + "|True|NO_ERROR"));
         new FileStream(dest, FileMode.Open, FileAccess.Write).Dispose();
+
+        // A connection lost halfway (the stand-in's "cut-" files) fails the download.
+        Put(b, run + "/cut-a.bin", Bytes(100000));
+        string cut = Path.Combine(local, "down") + "\\cut-a.bin";
+        Within(() => { b.Download(Item(run + "/cut-a.bin", cut, FT.FILE, 100000)); return 0; });
+        Assert.True(Logged("DownloadComplete|" + cut + "|False|" + ErrorCodes.WEB_CONNECTION));
     }
 
     [Fact]

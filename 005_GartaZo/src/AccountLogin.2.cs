@@ -104,9 +104,10 @@ namespace GartaZo
         internal BrasavexException(System.Web.Services.Protocols.SoapException ex)
             : base(ex.Message, ex)
         {
-            XmlNode nirError = ex.Detail.ChildNodes[0];
             try // If exception 'remarks' exist, propagate error code and message only
             {
+                // A fault without a Detail element throws here and falls back like the rest.
+                XmlNode nirError = ex.Detail.ChildNodes[0];
                 XmlNode nirErrorCode = nirError.ChildNodes[0];
                 XmlNode nirErrorMsg = nirError.ChildNodes[1];
                 // Int32.Parse throws on empty or non-numeric text, and a missing child node throws

@@ -85,8 +85,8 @@ namespace GartaZo
                     finalLocalPath = localFilePath + "\\" + fileName;
             }
 
-            // Failures are not rethrown. The partially written file is deleted, errors from the
-            // delete are ignored, and the method returns normally. FileMode.Create replaces any
+            // On a failure the partially written file is deleted, errors from the delete are
+            // ignored, and the failure is rethrown to the caller. FileMode.Create replaces any
             // file already at that path.
             try
             {
@@ -102,6 +102,7 @@ namespace GartaZo
                     fi.Delete();
                 }
                 catch { }
+                throw;
             }
         }
 
@@ -174,15 +175,17 @@ namespace GartaZo
 
                         // attempt to receive currently available bytes
                         recieved = readStream.Read(buffer, 0, buffer.Length);
+                        // Nothing read means the connection closed before sizeBytes arrived.
+                        if (recieved == 0)
+                            throw new IOException("The connection closed before the whole file was received.");
 
                         // write until currently available bytes are exhausted
                         writeStream.Write(buffer, 0, recieved);
                         bytesDownloaded += recieved;
-                        // Disposing closes the caller's stream as soon as the last byte arrives,
-                        // before the final progress event. A later Dispose, such as the one from
-                        // the using in DownloadToLocalFile, does nothing more.
+                        // The caller's stream is flushed once the last byte arrives, before the
+                        // final progress event, and left open; closing it is the caller's part.
                         if (bytesDownloaded == sizeBytes)
-                            writeStream.Dispose(); // flush the buffer
+                            writeStream.Flush(); // flush the buffer
 
                         // call status update method
                         if (ProgressEvent != null)
@@ -215,8 +218,9 @@ namespace GartaZo
                     request.Abort(); // Cleanup
                 }
                 catch { }
+                // Cleared on failure too, so this instance can download again.
+                isDownloadInProgress = false;
             }
-            isDownloadInProgress = false;
         }
 
 

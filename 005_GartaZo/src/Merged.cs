@@ -513,7 +513,9 @@ namespace GartaZo
                 }
                 catch (BrasavexException nEx)
                 {
-                    webRequest.Abort();
+                    // webRequest is still null when fetching the upload node failed.
+                    if (webRequest != null)
+                        webRequest.Abort();
                     if (nEx.ErrorCode == 70121)
                     {
                         // Code 70121 carries the server's resume offset inside its message,
@@ -532,7 +534,8 @@ namespace GartaZo
                 }
                 catch (Exception ex)
                 {
-                    webRequest.Abort();
+                    if (webRequest != null)
+                        webRequest.Abort();
                     throw ex;
                 }
             }
@@ -793,13 +796,16 @@ namespace GartaZo
             catch (BrasavexException ex)
             {
                 _isNoError = false; // stop reattempting to upload this file
-                webRequest.Abort();
+                // webRequest is still null when fetching the upload node failed.
+                if (webRequest != null)
+                    webRequest.Abort();
                 throw ex;
             }
             catch (Exception ex)
             {
                 _isNoError = false; // stop reattempting to upload this file
-                webRequest.Abort();
+                if (webRequest != null)
+                    webRequest.Abort();
                 throw ex;
             }
             finally
