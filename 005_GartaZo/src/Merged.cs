@@ -530,6 +530,12 @@ namespace GartaZo
                 }
                 catch (WebException wex)
                 {
+                    // An error status leaves its response open: it is closed and the request
+                    // aborted, so the connection is let go.
+                    if (wex.Response != null)
+                        wex.Response.Close();
+                    if (webRequest != null)
+                        webRequest.Abort();
                     throw wex;
                 }
                 catch (Exception ex)
