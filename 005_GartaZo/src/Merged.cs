@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text;
 using System.Net;
@@ -47,7 +48,7 @@ namespace GartaZo
         private long totalUploadFileSize;//total size of the file(s) to be uploaded
         private long _Offset = 0; //_Offset of this client
         private bool _isNoError = true; //is there any error
-        private Dictionary<string, UploadNode> _nodes = new Dictionary<string, UploadNode>(); //node dictionary
+        private IDictionary<string, UploadNode> _nodes = new ConcurrentDictionary<string, UploadNode>(); //node dictionary, read by GetNode while the upload thread writes it
         private bool hasUploadBegun;//whether or not the upload has begun transferring
         private bool isUploadDone;//whether or not the upload has finished
 
@@ -132,12 +133,13 @@ namespace GartaZo
         {
             // Blocks, polling once a second, until a node for this name has been stored. It never
             // returns if none is ever added.
-            while (!_nodes.ContainsKey(name))
+            UploadNode node;
+            while (!_nodes.TryGetValue(name, out node))
             {
                 Thread.Sleep(1000);
             }
 
-            return _nodes[name];
+            return node;
         }
 
         /// <summary>
