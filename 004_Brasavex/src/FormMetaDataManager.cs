@@ -429,6 +429,17 @@ namespace Brasavex
 
         private void Reset()
         {
+            // The old rows' controls and image lists are disposed, so a rebuild frees their handles. An
+            // expanded row's label holds its arrow as Image and has no image list.
+            foreach (string type in _indexer)
+            {
+                _linkLabels[type].ImageList?.Dispose();
+                _linkLabels[type].Dispose();
+                _txtBoxes[type].Dispose();
+                _btnsCancel[type].Dispose();
+                _btnsSave[type].Dispose();
+                _btnsDelete[type].Dispose();
+            }
             _linkLabels.Clear();
             _txtBoxes.Clear();
             _btnsCancel.Clear();
