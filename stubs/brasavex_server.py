@@ -1,4 +1,4 @@
-"""Stands in for the Brasavex storage service that 005_GartaZo talks to (the host's appSettings
+"""Stands in for the Brasavex storage service that GartaZo talks to (the host's appSettings
 "BrasavexUrl" points Transport at it): the REST commands that Transport posts below /ws/ (plain
 http, 127.0.0.1 port 80), the upload node that Uploader sends its chunked multipart uploads to
 (https, 127.0.0.1 port 443), and the download links it hands out (GET on port 80, honouring

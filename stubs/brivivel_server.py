@@ -1,4 +1,4 @@
-"""Stands in for the BRIVIVEL backup service that 007_TALMEREX's SoapManager talks to (the host's
+"""Stands in for the BRIVIVEL backup service that TALMEREX's SoapManager talks to (the host's
 appSettings "url" points at it): a SOAP 1.1 endpoint in namespace "DorteDor" for GetUserInfoXML,
 BrowseRemoteSync_Mobile, SearchRemoteSync and GenerateExpiryDownloadLink_Temp, and the download
 links it hands out (GET, honouring "Range: bytes=N-"). Files are served as stored; the client

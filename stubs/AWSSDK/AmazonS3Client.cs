@@ -1,5 +1,5 @@
 // Stands in for the AWS SDK for .NET v1 (AWSSDK.dll), namespace Amazon.S3: the S3 client, its
-// config and its exception, with only the members 001_Amazon calls. Each call is handed on to the
+// config and its exception, with only the members the Amazon connector calls. Each call is handed on to the
 // AWSSDK.S3 3.7 package (extern alias v3).
 extern alias v3;
 

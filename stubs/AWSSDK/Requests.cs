@@ -1,5 +1,5 @@
 // Stands in for the AWS SDK for .NET v1 (AWSSDK.dll), namespace Amazon.S3.Model: the request
-// classes 001_Amazon builds, with their fluent With... calls. Each fills the matching AWSSDK.S3 3.7
+// classes the Amazon connector builds, with their fluent With... calls. Each fills the matching AWSSDK.S3 3.7
 // request (extern alias v3) that AmazonS3Client hands on.
 extern alias v3;
 

@@ -1,5 +1,5 @@
 // Stands in for the AWS SDK for .NET v1 (AWSSDK.dll), namespace Amazon.S3.Model: the responses and
-// the listed items that 001_Amazon reads, filled from the AWSSDK.S3 3.7 replies (extern alias v3).
+// the listed items that the Amazon connector reads, filled from the AWSSDK.S3 3.7 replies (extern alias v3).
 extern alias v3;
 
 using System;
