@@ -186,40 +186,40 @@ namespace BaseLib
         private string GetSize(long fileSize)
         {
             float f = fileSize;
-            string x = " Byte";
+            string unit = " Byte";
             if (f >= 1024)
             {
                 f /= 1024;
-                x = " KB";
+                unit = " KB";
             }
             else
             {
-                return ((long)(f * 100) / 100f).ToString() + x;
+                return ((long)(f * 100) / 100f).ToString() + unit;
             }
             if (f >= 1024)
             {
                 f /= 1024;
-                x = " MB";
+                unit = " MB";
             }
             else
             {
-                return ((long)(f * 100) / 100f).ToString() + x;
+                return ((long)(f * 100) / 100f).ToString() + unit;
             }
             if (f >= 1024)
             {
                 f /= 1024;
-                x = " GB";
+                unit = " GB";
             }
             else
             {
-                return ((long)(f * 100) / 100f).ToString() + x;
+                return ((long)(f * 100) / 100f).ToString() + unit;
             }
             if (f >= 1024)
             {
                 f /= 1024;
-                x = " TB";
+                unit = " TB";
             }
-            return ((long)(f * 100) / 100f).ToString() + x;
+            return ((long)(f * 100) / 100f).ToString() + unit;
         }
         private string GetDate(string fullDate)
         {
