@@ -150,7 +150,7 @@ namespace GartaZo
                 HttpHelper.AddRange(request, _Offset);
             }
 
-            WebResponse respStream = request.GetResponse();
+            WebResponse response = request.GetResponse();
 
             FileStream fileStream = writeStream as FileStream;
             String fileName = fileStream != null ? fileStream.Name : path;
@@ -158,11 +158,11 @@ namespace GartaZo
             // Attempt downloading file
             try
             {
-                using (System.IO.Stream readStream = respStream.GetResponseStream())
+                using (System.IO.Stream readStream = response.GetResponseStream())
                 {
                     // ContentLength is the length of this response body. With a Range header it
                     // covers only the bytes after the offset, so the loop counts it from zero.
-                    sizeBytes = respStream.ContentLength;
+                    sizeBytes = response.ContentLength;
                     isDownloadInProgress = true;
 
                     int recieved = 0;
