@@ -79,9 +79,9 @@ namespace GartaZo
 				strm.Close();
 
 				//Return the results from Brasavex
-				WebResponse resp1 = req.GetResponse();
-				using (StreamReader data1 = new StreamReader(resp1.GetResponseStream(), Encoding.UTF8))
-					retDoc.Load(data1);
+				WebResponse webResponse = req.GetResponse();
+				using (StreamReader reader = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8))
+					retDoc.Load(reader);
 				// The reply must have a Response root holding an integer ResponseCode, or parsing
 				// fails here.
 				resp = retDoc.SelectSingleNode("Response");
