@@ -580,9 +580,9 @@ namespace GartaZo
 
                 Transfer transferProxy = new Transfer();
                 transferProxy.AppendFileCompleted += new AppendFileCompletedEventHandler(transfer_AppendFileCompleted);
-                UriBuilder riBuilder = new UriBuilder(transferProxy.Url);
-                riBuilder.Host = uploadNode.Host;
-                transferProxy.Url = riBuilder.ToString();
+                UriBuilder uriBuilder = new UriBuilder(transferProxy.Url);
+                uriBuilder.Host = uploadNode.Host;
+                transferProxy.Url = uriBuilder.ToString();
                 if (!_nodes.ContainsKey(destinationPath))
                     _nodes.Add(destinationPath, uploadNode);
 
