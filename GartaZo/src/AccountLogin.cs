@@ -54,9 +54,7 @@ namespace GartaZo
 			};
 
 			XmlDocument retDoc = ExecuteCommand(APICommands.LOGIN, parms, null);
-			string node = retDoc.SelectSingleNode("Response/SessionToken").InnerText;
-
-			sessionToken = node;
+			sessionToken = retDoc.SelectSingleNode("Response/SessionToken").InnerText;
 		}
 	}
 }

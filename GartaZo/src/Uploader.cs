@@ -100,8 +100,7 @@ namespace GartaZo
 
             // Multiplies by 100 before dividing so integer division keeps precision. For example,
             // 524288 of 2097152 bytes gives 25.
-            int percent = (int)((totalBytesUploaded * 100) / totalUploadFileSize);
-            return percent;
+            return (int)((totalBytesUploaded * 100) / totalUploadFileSize);
         }
 
         /// <summary>
@@ -849,9 +848,7 @@ namespace GartaZo
                 commomPathRoot = FindCommonFolderPath(commomPathRoot, filePathFolders);
             }
 
-            string commonPathRootString = commomPathRoot.Length == 0 ? "" : string.Join("/", commomPathRoot) + "/";
-
-            return commonPathRootString;
+            return commomPathRoot.Length == 0 ? "" : string.Join("/", commomPathRoot) + "/";
 
         }
 
