@@ -100,8 +100,7 @@ namespace GartaZo
 
             // Multiplies by 100 before dividing so integer division keeps precision. For example,
             // 524288 of 2097152 bytes gives 25.
-            int percent = (int)((totalBytesUploaded * 100) / totalUploadFileSize);
-            return percent;
+            return (int)((totalBytesUploaded * 100) / totalUploadFileSize);
         }
 
         /// <summary>
@@ -580,9 +579,9 @@ namespace GartaZo
 
                 Transfer transferProxy = new Transfer();
                 transferProxy.AppendFileCompleted += new AppendFileCompletedEventHandler(transfer_AppendFileCompleted);
-                UriBuilder riBuilder = new UriBuilder(transferProxy.Url);
-                riBuilder.Host = uploadNode.Host;
-                transferProxy.Url = riBuilder.ToString();
+                UriBuilder uriBuilder = new UriBuilder(transferProxy.Url);
+                uriBuilder.Host = uploadNode.Host;
+                transferProxy.Url = uriBuilder.ToString();
                 if (!_nodes.ContainsKey(destinationPath))
                     _nodes.Add(destinationPath, uploadNode);
 
@@ -849,9 +848,7 @@ namespace GartaZo
                 commomPathRoot = FindCommonFolderPath(commomPathRoot, filePathFolders);
             }
 
-            string commonPathRootString = commomPathRoot.Length == 0 ? "" : string.Join("/", commomPathRoot) + "/";
-
-            return commonPathRootString;
+            return commomPathRoot.Length == 0 ? "" : string.Join("/", commomPathRoot) + "/";
 
         }
 
