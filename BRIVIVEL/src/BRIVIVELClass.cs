@@ -374,7 +374,7 @@ namespace BRIVIVEL
                 mre.WaitOne();
                 mrePause.WaitOne();
 
-                string fileName;
+                string machineName;
                 string sUUID = "";
                 string fileSource = fileInfo.FileSource;
                 string sGUID = fileInfo.StorageClass;
@@ -382,7 +382,7 @@ namespace BRIVIVEL
 
                 if (fileInfo.FileType != FileInformation.enumFileType.Machine)
                 {
-                    fileName = getMachineName(fileInfo.FileSource);
+                    machineName = getMachineName(fileInfo.FileSource);
 
                     if (!string.IsNullOrEmpty(fileInfo.StorageClass))
                     {
@@ -407,7 +407,7 @@ namespace BRIVIVEL
                 }
                 else
                 {
-                    fileName = fileSource;
+                    machineName = fileSource;
                     sUUID = "0";
                 }
 
@@ -419,7 +419,7 @@ namespace BRIVIVEL
 
                 // Strips the leading "machine/" segment and then the first ':', giving the path
                 // form passed to GetFileDownloader.
-                var FileSourceToDownload = fileInfo.FileSource.StartsWith(string.Concat(fileName, '/')) ? fileInfo.FileSource.Substring(fileName.Length + 1) : fileInfo.FileSource;
+                var FileSourceToDownload = fileInfo.FileSource.StartsWith(string.Concat(machineName, '/')) ? fileInfo.FileSource.Substring(machineName.Length + 1) : fileInfo.FileSource;
 
                 if (FileSourceToDownload.Contains(":"))
                     FileSourceToDownload = FileSourceToDownload.Remove(FileSourceToDownload.IndexOf(':'), 1);
