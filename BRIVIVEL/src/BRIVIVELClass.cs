@@ -289,7 +289,7 @@ namespace BRIVIVEL
 
                 foreach (var itm in result)
                 {
-                    var s = subName + '/' + itm.Name;
+                    var relativeName = subName + '/' + itm.Name;
 
                     itm.Name = parentName + "/" + itm.Name;
 
@@ -302,12 +302,12 @@ namespace BRIVIVEL
 
                     if (itm.IsFolder)
                     {
-                        GetChilds(objects, itm.Name, s, sGUID, itm.UUID);
-                        objects.Add(new FileInformation(s, "", 0, FileInformation.enumFileType.Folder, itm.ModificationDate, sGUID, 0));
+                        GetChilds(objects, itm.Name, relativeName, sGUID, itm.UUID);
+                        objects.Add(new FileInformation(relativeName, "", 0, FileInformation.enumFileType.Folder, itm.ModificationDate, sGUID, 0));
                     }
                     else
                     {
-                        objects.Add(new FileInformation(s, "", itm.Size, FileInformation.enumFileType.File,itm.ModificationDate, itm.IsBlockLevel ? "" : "L" + sGUID, 0));
+                        objects.Add(new FileInformation(relativeName, "", itm.Size, FileInformation.enumFileType.File,itm.ModificationDate, itm.IsBlockLevel ? "" : "L" + sGUID, 0));
                     }
                 }
 
@@ -743,43 +743,43 @@ namespace BRIVIVEL
         {
             float size = (float)fileSize;
 
-            string s = " Byte";
+            string sizeType = " Byte";
 
             if (size >= 1024)
             {
                 size = size / 1024;
 
-                s = " KB";
+                sizeType = " KB";
             }
             else
-                return (long)(size * 100) / 100f + s;
+                return (long)(size * 100) / 100f + sizeType;
 
             if (size >= 1024)
             {
                 size = size / 1024;
 
-                s = " MB";
+                sizeType = " MB";
             }
             else
-                return (long)(size * 100) / 100f + s;
+                return (long)(size * 100) / 100f + sizeType;
 
             if (size >= 1024)
             {
                 size = size / 1024;
 
-                s = " GB";
+                sizeType = " GB";
             }
             else
-                return (long)(size * 100) / 100f + s;
+                return (long)(size * 100) / 100f + sizeType;
 
             if (size >= 1024)
             {
                 size = size / 1024;
 
-                s = " TB";
+                sizeType = " TB";
             }
 
-            return (long)(size * 100) / 100f + s;
+            return (long)(size * 100) / 100f + sizeType;
         }
 
         /// <summary>
