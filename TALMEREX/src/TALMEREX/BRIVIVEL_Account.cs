@@ -57,8 +57,7 @@ namespace TALMEREX
             {
                 // Browse errors propagate unchanged. A null response surfaces as a
                 // NullReferenceException from the parser.
-                ItemInfo[] items = soapManger.Browse(sGUID, sUUID, limit, pageNumber, _username, _password);
-                return items;
+                return soapManger.Browse(sGUID, sUUID, limit, pageNumber, _username, _password);
             }
             catch (System.Net.WebException ex)
             {

@@ -41,8 +41,7 @@ namespace TALMEREX
 
             // Counts the resumed offset on both sides, e.g. offset 1000, size 3000, 1000 read
             // gives 2000*100/4000 = 50.
-            int retVal = (int)((_bytesDownloaded + _offset) * 100 / (_offset + _sizeBytes));
-            return retVal;
+            return (int)((_bytesDownloaded + _offset) * 100 / (_offset + _sizeBytes));
         }
 
         public void DownloadToStream(Stream writer, long  offset)

@@ -62,9 +62,8 @@ namespace TALMEREX
             {
                 // Any failure, including a SOAP fault or network error, is turned into null.
                 // Callers treat null as a failed sign-in.
-                object[] results = this.Invoke("GetUserInfoXML", new object[] {
+                return this.Invoke("GetUserInfoXML", new object[] {
                         settingsAsXml});
-                return results;
             }
             catch (Exception)
             {
@@ -142,8 +141,7 @@ namespace TALMEREX
         {
             try
             {
-                DateTime d = DateTime.Now;
-                string timeStamp = d.ToFileTime().ToString();
+                string timeStamp = DateTime.Now.ToFileTime().ToString();
 
                 string auth = GetSHA(password, username, timeStamp);
 
