@@ -289,7 +289,7 @@ namespace BRIVIVEL
 
                 foreach (var itm in result)
                 {
-                    var s = subName + '/' + itm.Name;
+                    var relativeName = subName + '/' + itm.Name;
 
                     itm.Name = parentName + "/" + itm.Name;
 
@@ -302,12 +302,12 @@ namespace BRIVIVEL
 
                     if (itm.IsFolder)
                     {
-                        GetChilds(objects, itm.Name, s, sGUID, itm.UUID);
-                        objects.Add(new FileInformation(s, "", 0, FileInformation.enumFileType.Folder, itm.ModificationDate, sGUID, 0));
+                        GetChilds(objects, itm.Name, relativeName, sGUID, itm.UUID);
+                        objects.Add(new FileInformation(relativeName, "", 0, FileInformation.enumFileType.Folder, itm.ModificationDate, sGUID, 0));
                     }
                     else
                     {
-                        objects.Add(new FileInformation(s, "", itm.Size, FileInformation.enumFileType.File,itm.ModificationDate, itm.IsBlockLevel ? "" : "L" + sGUID, 0));
+                        objects.Add(new FileInformation(relativeName, "", itm.Size, FileInformation.enumFileType.File,itm.ModificationDate, itm.IsBlockLevel ? "" : "L" + sGUID, 0));
                     }
                 }
 
@@ -374,7 +374,7 @@ namespace BRIVIVEL
                 mre.WaitOne();
                 mrePause.WaitOne();
 
-                string fileName;
+                string machineName;
                 string sUUID = "";
                 string fileSource = fileInfo.FileSource;
                 string sGUID = fileInfo.StorageClass;
@@ -382,7 +382,7 @@ namespace BRIVIVEL
 
                 if (fileInfo.FileType != FileInformation.enumFileType.Machine)
                 {
-                    fileName = getMachineName(fileInfo.FileSource);
+                    machineName = getMachineName(fileInfo.FileSource);
 
                     if (!string.IsNullOrEmpty(fileInfo.StorageClass))
                     {
@@ -407,7 +407,7 @@ namespace BRIVIVEL
                 }
                 else
                 {
-                    fileName = fileSource;
+                    machineName = fileSource;
                     sUUID = "0";
                 }
 
@@ -419,7 +419,7 @@ namespace BRIVIVEL
 
                 // Strips the leading "machine/" segment and then the first ':', giving the path
                 // form passed to GetFileDownloader.
-                var FileSourceToDownload = fileInfo.FileSource.StartsWith(string.Concat(fileName, '/')) ? fileInfo.FileSource.Substring(fileName.Length + 1) : fileInfo.FileSource;
+                var FileSourceToDownload = fileInfo.FileSource.StartsWith(string.Concat(machineName, '/')) ? fileInfo.FileSource.Substring(machineName.Length + 1) : fileInfo.FileSource;
 
                 if (FileSourceToDownload.Contains(":"))
                     FileSourceToDownload = FileSourceToDownload.Remove(FileSourceToDownload.IndexOf(':'), 1);
@@ -743,43 +743,43 @@ namespace BRIVIVEL
         {
             float size = (float)fileSize;
 
-            string s = " Byte";
+            string sizeType = " Byte";
 
             if (size >= 1024)
             {
                 size = size / 1024;
 
-                s = " KB";
+                sizeType = " KB";
             }
             else
-                return (long)(size * 100) / 100f + s;
+                return (long)(size * 100) / 100f + sizeType;
 
             if (size >= 1024)
             {
                 size = size / 1024;
 
-                s = " MB";
+                sizeType = " MB";
             }
             else
-                return (long)(size * 100) / 100f + s;
+                return (long)(size * 100) / 100f + sizeType;
 
             if (size >= 1024)
             {
                 size = size / 1024;
 
-                s = " GB";
+                sizeType = " GB";
             }
             else
-                return (long)(size * 100) / 100f + s;
+                return (long)(size * 100) / 100f + sizeType;
 
             if (size >= 1024)
             {
                 size = size / 1024;
 
-                s = " TB";
+                sizeType = " TB";
             }
 
-            return (long)(size * 100) / 100f + s;
+            return (long)(size * 100) / 100f + sizeType;
         }
 
         /// <summary>
