@@ -276,8 +276,8 @@ namespace Brasavex
 
                 // The marker entry comes first so it is always present, even when the folder is
                 // empty.
-                FileInformation B = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "False", 0);
-                objects.Add(B);
+                FileInformation marker = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "False", 0);
+                objects.Add(marker);
 
 
                 //set the offset from the next cell
@@ -437,8 +437,8 @@ namespace Brasavex
                 List<FileInformation> root = new List<FileInformation>();
 
 
-                FileInformation B = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "False", 0);
-                root.Add(B);
+                FileInformation marker = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "False", 0);
+                root.Add(marker);
 
 
                 // GetRootFolder takes no path. Everything else in the class passes server-relative
@@ -2059,8 +2059,8 @@ namespace Brasavex
             {
                 List<FileInformation> search = new List<FileInformation>();
 
-                FileInformation B = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "True", 0);
-                search.Add(B);
+                FileInformation marker = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "True", 0);
+                search.Add(marker);
 
                 SearchResults sr = account.SearchFileSystem("*" + fileName + "*", FileType.All, 0, long.MaxValue, DateTime.Now.AddYears(-100), DateTime.Now.AddYears(1), 1000);
                 foreach (SearchItem si in sr.Items)
