@@ -367,7 +367,7 @@ namespace Brasavex
         /// </summary>
         private void GetChilds(List<FileInformation> objects, Folder folder, bool recursive, string prefix, string propKey)
         {
-            int offset = 1;
+            int offset = PAGE_NUMBER;
             while (true)
             {
                 // A non-empty propKey ties this walk to a Properties request. When Cancel with
@@ -406,7 +406,7 @@ namespace Brasavex
         /// </summary>
         private void GetChilds(List<GartaZo.File> Files, Folder folder) 
         {
-            int offset = 1;
+            int offset = PAGE_NUMBER;
             while (true)
             {
                 Folder tempFolder = account.GetFolder(folder.Path, offset, PAGE_SIZE, FOLDER_SORT_CODE, SHOULD_SORT_DESCENDING);
