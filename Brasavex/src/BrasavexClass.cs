@@ -936,11 +936,10 @@ namespace Brasavex
                 foreach (FileInformation fileInfo in filesInfo)
                 {
                     if (!_deleteList.Contains(guid)) break;
-                    FileInformation FI = (FileInformation)fileInfo;
                     // Folders are put aside and deleted after all files have been started. Threads
                     // run at the same time, so a folder delete can still overlap file deletes
                     // already in progress.
-                    if (FI.FileType == FileInformation.enumFileType.FOLDER)
+                    if (fileInfo.FileType == FileInformation.enumFileType.FOLDER)
                     {
                         dirs.Add(fileInfo);
                         continue;
