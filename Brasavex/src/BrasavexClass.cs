@@ -2047,12 +2047,12 @@ namespace Brasavex
 
         /// <summary>
         /// Searches the whole account for names containing fileName, with no size limit and created
-        /// dates from 100 years back to one year ahead, capped at 1000 results. pageNumber and non
+        /// dates from 100 years back to one year ahead, capped at 1000 results. pageNumber and container
         /// are used only for the retry. The marker entry comes first, with "True" as its sixth
         /// argument where listings pass "False". Files carry their server path in the destination
         /// field.
         /// </summary>
-        public override List<FileInformation> Search(string fileName, string non, int pageNumber)
+        public override List<FileInformation> Search(string fileName, string container, int pageNumber)
         {
             try
             {
@@ -2084,7 +2084,7 @@ namespace Brasavex
                 if (nEX.ErrorCode == 80006)
                 {
                     CheckSessionEXP();
-                    return Search(fileName, non, pageNumber);
+                    return Search(fileName, container, pageNumber);
                 }
                 return null;
             }
