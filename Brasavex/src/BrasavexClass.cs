@@ -1920,34 +1920,34 @@ namespace Brasavex
         private string GetSize(long fileSize)
         {
             float size = fileSize;
-            string Size = " Byte";
+            string unit = " Byte";
             if (size >= 1024)
             {
                 size /= 1024;
-                Size = " KB";
+                unit = " KB";
             }
-            else return (((long)(size * 100)) / 100f) + Size;
+            else return (((long)(size * 100)) / 100f) + unit;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                Size = " MB";
+                unit = " MB";
             }
-            else return (((long)(size * 100)) / 100f) + Size;
+            else return (((long)(size * 100)) / 100f) + unit;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                Size = " GB";
+                unit = " GB";
             }
-            else return (((long)(size * 100)) / 100f) + Size;
+            else return (((long)(size * 100)) / 100f) + unit;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                Size = " TB";
+                unit = " TB";
             }
-            return (((long)(size * 100)) / 100f) + Size;
+            return (((long)(size * 100)) / 100f) + unit;
         }
 
         /// <summary>
