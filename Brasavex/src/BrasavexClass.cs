@@ -710,12 +710,12 @@ namespace Brasavex
                 // throws, and the general catch reports an APPLICATION error.
                 fileSource = fileSource.Substring(0, fileSource.LastIndexOf('\\'));
                 _pause = false;
-                bool EOF = false;
+                bool append = false;
                 // With a non-zero offset the StreamWriter below opens in append mode. With zero it
                 // overwrites the file.
                 if (fileInfo.FileOffset != 0)
                 {
-                    EOF = true;
+                    append = true;
                 }
                 string filePath = fileInfo.FileDestenation.Substring(0, fileInfo.FileDestenation.LastIndexOf('\\'));
                 if (!Directory.Exists(filePath))
@@ -743,7 +743,7 @@ namespace Brasavex
                     }
                     // Only the BaseStream of the StreamWriter is used, and it is a FileStream. The
                     // cast to FileStream further down relies on that.
-                    fileStream = new StreamWriter(file, EOF).BaseStream;
+                    fileStream = new StreamWriter(file, append).BaseStream;
                     if (fileInfo.FileOffset != 0)
                         fileInfo.FileOffset = fileStream.Length;
 
