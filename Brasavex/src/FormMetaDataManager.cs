@@ -250,8 +250,7 @@ namespace Brasavex
         private void Show(string t)
         {
             _active = t;
-            int indexOfT=_indexer.IndexOf(t);
-            int start = indexOfT + 1;
+            int start = _indexer.IndexOf(t) + 1;
 
             _linkLabels[t].Image = BrasavexLabels.downArrow;
             // Only the link labels below are moved. The other rows' boxes and buttons are hidden,
