@@ -350,7 +350,7 @@ namespace Brasavex
 
         private void FormMetaDataManager_Load(object sender, EventArgs e)
         {
-            new Thread(First).Start();
+            new Thread(LoadMetadata).Start();
         }
 
         private void TextChange(object sender, EventArgs e)
@@ -387,7 +387,7 @@ namespace Brasavex
         /// as a service or network error or the form closed before the results came, is caught
         /// here so it cannot end the application; an open form shows its message.
         /// </summary>
-        private void First()
+        private void LoadMetadata()
         {
             try
             {
