@@ -276,8 +276,8 @@ namespace Brasavex
 
                 // The marker entry comes first so it is always present, even when the folder is
                 // empty.
-                FileInformation B = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "False", 0);
-                objects.Add(B);
+                FileInformation marker = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "False", 0);
+                objects.Add(marker);
 
 
                 //set the offset from the next cell
@@ -367,7 +367,7 @@ namespace Brasavex
         /// </summary>
         private void GetChilds(List<FileInformation> objects, Folder folder, bool recursive, string prefix, string propKey)
         {
-            int offset = 1;
+            int offset = PAGE_NUMBER;
             while (true)
             {
                 // A non-empty propKey ties this walk to a Properties request. When Cancel with
@@ -406,7 +406,7 @@ namespace Brasavex
         /// </summary>
         private void GetChilds(List<GartaZo.File> Files, Folder folder) 
         {
-            int offset = 1;
+            int offset = PAGE_NUMBER;
             while (true)
             {
                 Folder tempFolder = account.GetFolder(folder.Path, offset, PAGE_SIZE, FOLDER_SORT_CODE, SHOULD_SORT_DESCENDING);
@@ -437,8 +437,8 @@ namespace Brasavex
                 List<FileInformation> root = new List<FileInformation>();
 
 
-                FileInformation B = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "False", 0);
-                root.Add(B);
+                FileInformation marker = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "False", 0);
+                root.Add(marker);
 
 
                 // GetRootFolder takes no path. Everything else in the class passes server-relative
@@ -710,12 +710,12 @@ namespace Brasavex
                 // throws, and the general catch reports an APPLICATION error.
                 fileSource = fileSource.Substring(0, fileSource.LastIndexOf('\\'));
                 _pause = false;
-                bool EOF = false;
+                bool append = false;
                 // With a non-zero offset the StreamWriter below opens in append mode. With zero it
                 // overwrites the file.
                 if (fileInfo.FileOffset != 0)
                 {
-                    EOF = true;
+                    append = true;
                 }
                 string filePath = fileInfo.FileDestenation.Substring(0, fileInfo.FileDestenation.LastIndexOf('\\'));
                 if (!Directory.Exists(filePath))
@@ -743,7 +743,7 @@ namespace Brasavex
                     }
                     // Only the BaseStream of the StreamWriter is used, and it is a FileStream. The
                     // cast to FileStream further down relies on that.
-                    fileStream = new StreamWriter(file, EOF).BaseStream;
+                    fileStream = new StreamWriter(file, append).BaseStream;
                     if (fileInfo.FileOffset != 0)
                         fileInfo.FileOffset = fileStream.Length;
 
@@ -936,11 +936,10 @@ namespace Brasavex
                 foreach (FileInformation fileInfo in filesInfo)
                 {
                     if (!_deleteList.Contains(guid)) break;
-                    FileInformation FI = (FileInformation)fileInfo;
                     // Folders are put aside and deleted after all files have been started. Threads
                     // run at the same time, so a folder delete can still overlap file deletes
                     // already in progress.
-                    if (FI.FileType == FileInformation.enumFileType.FOLDER)
+                    if (fileInfo.FileType == FileInformation.enumFileType.FOLDER)
                     {
                         dirs.Add(fileInfo);
                         continue;
@@ -1921,34 +1920,34 @@ namespace Brasavex
         private string GetSize(long fileSize)
         {
             float size = fileSize;
-            string Size = " Byte";
+            string unit = " Byte";
             if (size >= 1024)
             {
                 size /= 1024;
-                Size = " KB";
+                unit = " KB";
             }
-            else return (((long)(size * 100)) / 100f) + Size;
+            else return (((long)(size * 100)) / 100f) + unit;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                Size = " MB";
+                unit = " MB";
             }
-            else return (((long)(size * 100)) / 100f) + Size;
+            else return (((long)(size * 100)) / 100f) + unit;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                Size = " GB";
+                unit = " GB";
             }
-            else return (((long)(size * 100)) / 100f) + Size;
+            else return (((long)(size * 100)) / 100f) + unit;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                Size = " TB";
+                unit = " TB";
             }
-            return (((long)(size * 100)) / 100f) + Size;
+            return (((long)(size * 100)) / 100f) + unit;
         }
 
         /// <summary>
@@ -2048,19 +2047,19 @@ namespace Brasavex
 
         /// <summary>
         /// Searches the whole account for names containing fileName, with no size limit and created
-        /// dates from 100 years back to one year ahead, capped at 1000 results. pageNumber and non
+        /// dates from 100 years back to one year ahead, capped at 1000 results. pageNumber and container
         /// are used only for the retry. The marker entry comes first, with "True" as its sixth
         /// argument where listings pass "False". Files carry their server path in the destination
         /// field.
         /// </summary>
-        public override List<FileInformation> Search(string fileName, string non, int pageNumber)
+        public override List<FileInformation> Search(string fileName, string container, int pageNumber)
         {
             try
             {
                 List<FileInformation> search = new List<FileInformation>();
 
-                FileInformation B = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "True", 0);
-                search.Add(B);
+                FileInformation marker = new FileInformation("True", "False", 1, FileInformation.enumFileType.FILE, DateTime.Now, "True", 0);
+                search.Add(marker);
 
                 SearchResults sr = account.SearchFileSystem("*" + fileName + "*", FileType.All, 0, long.MaxValue, DateTime.Now.AddYears(-100), DateTime.Now.AddYears(1), 1000);
                 foreach (SearchItem si in sr.Items)
@@ -2085,7 +2084,7 @@ namespace Brasavex
                 if (nEX.ErrorCode == 80006)
                 {
                     CheckSessionEXP();
-                    return Search(fileName, non, pageNumber);
+                    return Search(fileName, container, pageNumber);
                 }
                 return null;
             }

@@ -250,8 +250,7 @@ namespace Brasavex
         private void Show(string t)
         {
             _active = t;
-            int indexOfT=_indexer.IndexOf(t);
-            int start = indexOfT + 1;
+            int start = _indexer.IndexOf(t) + 1;
 
             _linkLabels[t].Image = BrasavexLabels.downArrow;
             // Only the link labels below are moved. The other rows' boxes and buttons are hidden,
@@ -351,7 +350,7 @@ namespace Brasavex
 
         private void FormMetaDataManager_Load(object sender, EventArgs e)
         {
-            new Thread(First).Start();
+            new Thread(LoadMetadata).Start();
         }
 
         private void TextChange(object sender, EventArgs e)
@@ -388,7 +387,7 @@ namespace Brasavex
         /// as a service or network error or the form closed before the results came, is caught
         /// here so it cannot end the application; an open form shows its message.
         /// </summary>
-        private void First()
+        private void LoadMetadata()
         {
             try
             {
