@@ -545,16 +545,16 @@ namespace amazon
                 // Log
                 _logger.LogToFile("Amazon -- Enter to Upload", LogActionStatus.Blank, LogActionType.Blank);
 
-                // if there are invalid multiPipeSL uploads delete them and continue
+                // if there are invalid multipart uploads delete them and continue
                 try
                 {
-                    ListMultipartUploadsRequest multiPipeUploadsRequest = new ListMultipartUploadsRequest()
+                    ListMultipartUploadsRequest multipartUploadsRequest = new ListMultipartUploadsRequest()
                         .WithBucketName(bucketName)
                         .WithPrefix(realKey);
 
-                    ListMultipartUploadsResponse multiPipeUploadsResponse = _client.ListMultipartUploads(multiPipeUploadsRequest);
+                    ListMultipartUploadsResponse multipartUploadsResponse = _client.ListMultipartUploads(multipartUploadsRequest);
 
-                    foreach (MultipartUpload mpUpload in multiPipeUploadsResponse.MultipartUploads)
+                    foreach (MultipartUpload mpUpload in multipartUploadsResponse.MultipartUploads)
                     {
                         // The prefix filter also matches longer keys that begin with this key.
                         // Only an exact key match is aborted.
