@@ -737,7 +737,7 @@ namespace amazon
             string sourceFileName = fileInfo.FileSource;
             
             string destFileName = fileInfo.FileDestenation;
-            string destFileNameUTF8 = destFileName;
+            string originalDestFileName = destFileName;
             
             // A destination folder named just "temp" is mapped to the system temp folder. Events
             // still report the original path.
@@ -821,15 +821,15 @@ namespace amazon
                         long bufferedTotal = 0;
                         BufferedStream Buffstream = new BufferedStream(responseStream);
                         byte[] Buffer = new byte[16384];
-                        int tmpBuffer = 0;
-                        while ((tmpBuffer = Buffstream.Read(Buffer, 0, Buffer.Length)) > 0)
+                        int bytesRead = 0;
+                        while ((bytesRead = Buffstream.Read(Buffer, 0, Buffer.Length)) > 0)
                         {                         
-                            outputStream.Write(Buffer, 0, tmpBuffer);
-                            bufferedTotal += tmpBuffer;
+                            outputStream.Write(Buffer, 0, bytesRead);
+                            bufferedTotal += bytesRead;
 
                             // Progress counts from the resume offset plus the bytes written in
                             // this session.
-                            DownloadS3Progress(destFileNameUTF8, offset + bufferedTotal, totalSize, offset + bufferedTotal);
+                            DownloadS3Progress(originalDestFileName, offset + bufferedTotal, totalSize, offset + bufferedTotal);
                         }
                     }
 
@@ -837,10 +837,10 @@ namespace amazon
                     // is sent here.
                     if (s3Response.ContentLength == 0)
                     {
-                        DownloadS3Progress(destFileNameUTF8, 1, 1, 1);
+                        DownloadS3Progress(originalDestFileName, 1, 1, 1);
                     }
                     CloseStream(fileInfo.FileDestenation);
-                    DownloadCompleted(destFileNameUTF8, true, ErrorCodes.NoErrors);
+                    DownloadCompleted(originalDestFileName, true, ErrorCodes.NoErrors);
                 }
             }
             catch (AmazonS3Exception ex)
