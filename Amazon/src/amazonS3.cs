@@ -3126,18 +3126,18 @@ namespace amazon
         List<FileInformation> List(string bucketName, string prfx, string marker)
         {
             mre.WaitOne();
-            string lims = "prefix=" + Uri.EscapeDataString(prfx);
+            string prefixParam = "prefix=" + Uri.EscapeDataString(prfx);
             HttpWebRequest request = null;
             HttpWebResponse response = null;
-            string fi = lims + (string.IsNullOrEmpty(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
+            string query = prefixParam + (string.IsNullOrEmpty(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
 
             string url = GetBucketURL(bucketName);
             // The bucket name is swapped out and back in so the URL can be rebuilt around the
             // query string.
             url = url.Replace(bucketName, "#bucketName#");
 
-            fi += "&max-keys=" + 1000;
-            fi = fi + "&delimiter=" + System.Web.HttpUtility.UrlEncode("/");
+            query += "&max-keys=" + 1000;
+            query = query + "&delimiter=" + System.Web.HttpUtility.UrlEncode("/");
 
             try
             {
@@ -3145,11 +3145,11 @@ namespace amazon
                 // date is close to the server's time.
                 string UTCDateValue = UpdateDate();
                 //Create the request URI
-                Uri uriM = new Uri(url.Replace("#bucketName#", bucketName) + "/?" + fi);
+                Uri uriM = new Uri(url.Replace("#bucketName#", bucketName) + "/?" + query);
                 string path = uriM.ToString();
                 int index = path.IndexOf(".com/") + 5;
                 int length = path.Length - index;
-                string wani = "/" + path.Substring(index, length);
+                string resourcePath = "/" + path.Substring(index, length);
 
                 request = WebRequest.Create(uriM) as HttpWebRequest;
                 if (null != request)
