@@ -3310,12 +3310,12 @@ namespace amazon
                             string errResponseText = new StreamReader(errResponseStream).ReadToEnd();
 
                             string awsErrCode = null;
-                            XmlDocument xb = new XmlDocument();
-                            xb.XmlResolver = null;
-                            xb.LoadXml(errResponseText);
+                            XmlDocument xmlDoc = new XmlDocument();
+                            xmlDoc.XmlResolver = null;
+                            xmlDoc.LoadXml(errResponseText);
 
                             #region Errors Handle
-                            XmlNodeList rootNodes = xb.GetElementsByTagName("Code");
+                            XmlNodeList rootNodes = xmlDoc.GetElementsByTagName("Code");
                             if (rootNodes.Count > 0)
                             {
                                 XmlNode rootNode = rootNodes[0];
@@ -3332,7 +3332,7 @@ namespace amazon
                             {
                                 case "InvalidProductToken":
                                 case "RequestTimeTooSkewed":
-                                    rootNodes = xb.GetElementsByTagName("ServerTime");
+                                    rootNodes = xmlDoc.GetElementsByTagName("ServerTime");
                                     if (rootNodes.Count > 0)
                                     {
                                         XmlNode rootNode = rootNodes[0];
