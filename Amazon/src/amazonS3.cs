@@ -325,10 +325,10 @@ namespace amazon
                 FileInformation bucketSign = new FileInformation("True", "False", 1, FileInformation.enumFileType.File, DateTime.Now, "True", 0);
                 listFileInfo.Add(bucketSign);
 
-                string strTmp = "/";
-                if (string.IsNullOrEmpty(targetPath)) strTmp = "";
+                string separator = "/";
+                if (string.IsNullOrEmpty(targetPath)) separator = "";
 
-                string newTargetPath = targetPath + strTmp;
+                string newTargetPath = targetPath + separator;
 
                 // in case we want to get in to objects
                 string newPath = string.Empty;
@@ -355,7 +355,7 @@ namespace amazon
                 {
                     ListObjectsRequest listObjectsRequest = new ListObjectsRequest()
                         .WithBucketName(bucketName)
-                        .WithPrefix((targetPath + strTmp).TrimEnd())
+                        .WithPrefix((targetPath + separator).TrimEnd())
                         .WithMaxKeys(1000);
 
                     ListObjectsResponse listWholeObjectResponse;
@@ -396,10 +396,10 @@ namespace amazon
                                 {
                                     // The target path plus its "/" separator is removed. At the
                                     // bucket root there is no separator to remove.
-                                    int lenghtTmp = targetPath.Length;
-                                    if (lenghtTmp != 0)
-                                        lenghtTmp++;
-                                    fileInformationNew.FileSource = s3Object.Key.Remove(0, lenghtTmp);
+                                    int lengthToRemove = targetPath.Length;
+                                    if (lengthToRemove != 0)
+                                        lengthToRemove++;
+                                    fileInformationNew.FileSource = s3Object.Key.Remove(0, lengthToRemove);
                                     if (fileInformationNew.FileSource.Length == 0 && !recursive)
                                         continue;
                                     fileInformationNew.FileSize = s3Object.Size;
@@ -2128,10 +2128,10 @@ namespace amazon
                             // A new folder is counted when an object's parent path differs from
                             // the one before it. The count depends on listing order, and the
                             // folder itself is left out.
-                            string tmp = s3Object.Key.Substring(0, s3Object.Key.LastIndexOf('/'));
-                            if (tmp != folderName && tmp != prefix)
+                            string parentPath = s3Object.Key.Substring(0, s3Object.Key.LastIndexOf('/'));
+                            if (parentPath != folderName && parentPath != prefix)
                                 foldersCount++;
-                            folderName = tmp;
+                            folderName = parentPath;
                         }
                     }
 
@@ -2903,11 +2903,11 @@ namespace amazon
         /// </summary>
         string getPrefix(string fileName)
         {
-            string tmp = fileName.Remove(0, fileName.IndexOf('/') + 1);
-            if(tmp.Length != 0 && tmp[tmp.Length - 1] == '/')
-                tmp = tmp.Substring(0, tmp.Length -1);
+            string key = fileName.Remove(0, fileName.IndexOf('/') + 1);
+            if(key.Length != 0 && key[key.Length - 1] == '/')
+                key = key.Substring(0, key.Length -1);
             
-            return tmp;
+            return key;
         }
 
         /// <summary>
