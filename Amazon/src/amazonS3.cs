@@ -2986,8 +2986,7 @@ namespace amazon
 
         string GetRealPath(string key)
         {
-            string realKey = getPrefix(key);
-            return realKey;
+            return getPrefix(key);
         }
 
         void CloseStream(string streamName)
@@ -3284,8 +3283,7 @@ namespace amazon
                 signature.Key = encoding.GetBytes(_secretKey);
                 byte[] messageBytes = encoding.GetBytes(stringToSign);
                 byte[] hashBytes = signature.ComputeHash(messageBytes);
-                string base64 = System.Convert.ToBase64String(hashBytes);
-                return base64;
+                return System.Convert.ToBase64String(hashBytes);
             }
             catch (Exception)
             {
