@@ -3392,10 +3392,10 @@ namespace amazon
                 else
                     bucketName = fileInfo.FileSource;
 
-                // Anything that is not a file, including folders, is passed on as a bucket.
-                bool isBucket = (fileInfo.FileType != FileInformation.enumFileType.File) ? true : false;
+                // Anything that is not a file, a bucket too, is passed on as a folder.
+                bool isFolder = (fileInfo.FileType != FileInformation.enumFileType.File) ? true : false;
 
-                Amazon.FormMetadataManager metadata = new Amazon.FormMetadataManager(_client, bucketName, fileSource, isBucket, fileInfo.StorageClass);
+                Amazon.FormMetadataManager metadata = new Amazon.FormMetadataManager(_client, bucketName, fileSource, isFolder, fileInfo.StorageClass);
                 metadata.ShowDialog();
             }
             catch
