@@ -19,7 +19,7 @@ namespace Amazon
     {
         #region Delegates
 
-        private delegate void VoidDelegate(bool visible);
+        private delegate void SetLoadLblVisibleDelegate(bool visible);
         private delegate void ChangeBtnSaveEnabledDelegate(bool enabled);
         private delegate void UpdateLblTextDelagate(string txt);
         private delegate void AddRowDelegate(DataGridViewRow row);
@@ -313,7 +313,7 @@ namespace Amazon
 
                 // label1 fills the panel over the grid as a loading cover. Passing false hides it
                 // once the rows are in.
-                label1.Invoke(new VoidDelegate(HideLoadLbl), false);
+                label1.Invoke(new SetLoadLblVisibleDelegate(SetLoadLblVisible), false);
             }
             catch (Exception)
             {
@@ -342,7 +342,7 @@ namespace Amazon
             row.Cells[0].ReadOnly = true;
             dtgvMeta.Invoke(new AddRowDelegate(AddRow), row);
 
-            label1.Invoke(new VoidDelegate(HideLoadLbl), false);
+            label1.Invoke(new SetLoadLblVisibleDelegate(SetLoadLblVisible), false);
         }
 
         private void SaveObjectHeaders()
@@ -351,7 +351,7 @@ namespace Amazon
             {
                 // Save stays disabled while the copy runs, and it is re-enabled when the save ends.
                 btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), false);
-                label1.Invoke(new VoidDelegate(HideLoadLbl), true);
+                label1.Invoke(new SetLoadLblVisibleDelegate(SetLoadLblVisible), true);
 
                 var request = new CopyObjectRequest().WithSourceBucket(_bucket).WithSourceKey(_key).WithDestinationBucket(_bucket).WithDestinationKey(_key);
                 var headers = new NameValueCollection();
@@ -406,7 +406,7 @@ namespace Amazon
             {
                 try
                 {
-                    label1.Invoke(new VoidDelegate(HideLoadLbl), false);
+                    label1.Invoke(new SetLoadLblVisibleDelegate(SetLoadLblVisible), false);
                     btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), true);
                 }
                 catch { }
@@ -418,7 +418,7 @@ namespace Amazon
             try
             {
                 btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), false);
-                label1.Invoke(new VoidDelegate(HideLoadLbl), true);
+                label1.Invoke(new SetLoadLblVisibleDelegate(SetLoadLblVisible), true);
 
                 var storageClass = S3StorageClass.Standard;
                 string contentType = "";
@@ -499,14 +499,14 @@ namespace Amazon
             {
                 try
                 {
-                    label1.Invoke(new VoidDelegate(HideLoadLbl), false);
+                    label1.Invoke(new SetLoadLblVisibleDelegate(SetLoadLblVisible), false);
                     btnSave.Invoke(new ChangeBtnSaveEnabledDelegate(ChangeBtnSaveEnabled), true);
                 }
                 catch { }
             }
         }
 
-        private void HideLoadLbl(bool visible)
+        private void SetLoadLblVisible(bool visible)
         {
             label1.Visible = visible;
         }
