@@ -456,8 +456,8 @@ namespace Amazon
                         foreach (var obj in response.S3Objects)
                         {
                             lblApply.Invoke(new UpdateLblTextDelagate(UpdateLblText), AmazonLabels.FormMetadataManager_SaveFolderHeaders_Applying_headers_for_ + obj.Key);
-                            var request2 = new CopyObjectRequest().WithSourceBucket(obj.BucketName).WithDestinationBucket(obj.BucketName).WithSourceKey(obj.Key).WithDestinationKey(obj.Key);
-                            request2.StorageClass = storageClass;
+                            var copyRequest = new CopyObjectRequest().WithSourceBucket(obj.BucketName).WithDestinationBucket(obj.BucketName).WithSourceKey(obj.Key).WithDestinationKey(obj.Key);
+                            copyRequest.StorageClass = storageClass;
                             var sent = new NameValueCollection(headers);
                             // The directive switches to REPLACE only when a content type was
                             // entered; the object's own custom metadata is then sent again, unless
@@ -465,15 +465,15 @@ namespace Amazon
                             // object's existing metadata and changes only the storage class.
                             if (!string.IsNullOrEmpty(contentType))
                             {
-                                request2.ContentType = contentType;
-                                request2.Directive = S3MetadataDirective.REPLACE;
+                                copyRequest.ContentType = contentType;
+                                copyRequest.Directive = S3MetadataDirective.REPLACE;
                                 var own = _client.GetObjectMetadata(new GetObjectMetadataRequest().WithBucketName(obj.BucketName).WithKey(obj.Key)).Headers;
                                 foreach (string name in own.Keys)
                                     if (name.StartsWith("x-amz-meta-") && sent[name] == null)
                                         sent.Add(name, own[name]);
                             }
-                            request2.AddHeaders(sent);
-                            _client.CopyObject(request2);
+                            copyRequest.AddHeaders(sent);
+                            _client.CopyObject(copyRequest);
                         }
                         // The listing is paged: each truncated response hands its NextMarker to
                         // the next request, and a null request ends the loop.
