@@ -325,10 +325,10 @@ namespace amazon
                 FileInformation bucketSign = new FileInformation("True", "False", 1, FileInformation.enumFileType.File, DateTime.Now, "True", 0);
                 listFileInfo.Add(bucketSign);
 
-                string strTmp = "/";
-                if (string.IsNullOrEmpty(targetPath)) strTmp = "";
+                string separator = "/";
+                if (string.IsNullOrEmpty(targetPath)) separator = "";
 
-                string newTargetPath = targetPath + strTmp;
+                string newTargetPath = targetPath + separator;
 
                 // in case we want to get in to objects
                 string newPath = string.Empty;
@@ -355,7 +355,7 @@ namespace amazon
                 {
                     ListObjectsRequest listObjectsRequest = new ListObjectsRequest()
                         .WithBucketName(bucketName)
-                        .WithPrefix((targetPath + strTmp).TrimEnd())
+                        .WithPrefix((targetPath + separator).TrimEnd())
                         .WithMaxKeys(1000);
 
                     ListObjectsResponse listWholeObjectResponse;
@@ -396,10 +396,10 @@ namespace amazon
                                 {
                                     // The target path plus its "/" separator is removed. At the
                                     // bucket root there is no separator to remove.
-                                    int lenghtTmp = targetPath.Length;
-                                    if (lenghtTmp != 0)
-                                        lenghtTmp++;
-                                    fileInformationNew.FileSource = s3Object.Key.Remove(0, lenghtTmp);
+                                    int lengthToRemove = targetPath.Length;
+                                    if (lengthToRemove != 0)
+                                        lengthToRemove++;
+                                    fileInformationNew.FileSource = s3Object.Key.Remove(0, lengthToRemove);
                                     if (fileInformationNew.FileSource.Length == 0 && !recursive)
                                         continue;
                                     fileInformationNew.FileSize = s3Object.Size;
@@ -545,16 +545,16 @@ namespace amazon
                 // Log
                 _logger.LogToFile("Amazon -- Enter to Upload", LogActionStatus.Blank, LogActionType.Blank);
 
-                // if there are invalid multiPipeSL uploads delete them and continue
+                // if there are invalid multipart uploads delete them and continue
                 try
                 {
-                    ListMultipartUploadsRequest multiPipeUploadsRequest = new ListMultipartUploadsRequest()
+                    ListMultipartUploadsRequest multipartUploadsRequest = new ListMultipartUploadsRequest()
                         .WithBucketName(bucketName)
                         .WithPrefix(realKey);
 
-                    ListMultipartUploadsResponse multiPipeUploadsResponse = _client.ListMultipartUploads(multiPipeUploadsRequest);
+                    ListMultipartUploadsResponse multipartUploadsResponse = _client.ListMultipartUploads(multipartUploadsRequest);
 
-                    foreach (MultipartUpload mpUpload in multiPipeUploadsResponse.MultipartUploads)
+                    foreach (MultipartUpload mpUpload in multipartUploadsResponse.MultipartUploads)
                     {
                         // The prefix filter also matches longer keys that begin with this key.
                         // Only an exact key match is aborted.
@@ -737,7 +737,7 @@ namespace amazon
             string sourceFileName = fileInfo.FileSource;
             
             string destFileName = fileInfo.FileDestenation;
-            string destFileNameUTF8 = destFileName;
+            string originalDestFileName = destFileName;
             
             // A destination folder named just "temp" is mapped to the system temp folder. Events
             // still report the original path.
@@ -821,15 +821,15 @@ namespace amazon
                         long bufferedTotal = 0;
                         BufferedStream Buffstream = new BufferedStream(responseStream);
                         byte[] Buffer = new byte[16384];
-                        int tmpBuffer = 0;
-                        while ((tmpBuffer = Buffstream.Read(Buffer, 0, Buffer.Length)) > 0)
+                        int bytesRead = 0;
+                        while ((bytesRead = Buffstream.Read(Buffer, 0, Buffer.Length)) > 0)
                         {                         
-                            outputStream.Write(Buffer, 0, tmpBuffer);
-                            bufferedTotal += tmpBuffer;
+                            outputStream.Write(Buffer, 0, bytesRead);
+                            bufferedTotal += bytesRead;
 
                             // Progress counts from the resume offset plus the bytes written in
                             // this session.
-                            DownloadS3Progress(destFileNameUTF8, offset + bufferedTotal, totalSize, offset + bufferedTotal);
+                            DownloadS3Progress(originalDestFileName, offset + bufferedTotal, totalSize, offset + bufferedTotal);
                         }
                     }
 
@@ -837,10 +837,10 @@ namespace amazon
                     // is sent here.
                     if (s3Response.ContentLength == 0)
                     {
-                        DownloadS3Progress(destFileNameUTF8, 1, 1, 1);
+                        DownloadS3Progress(originalDestFileName, 1, 1, 1);
                     }
                     CloseStream(fileInfo.FileDestenation);
-                    DownloadCompleted(destFileNameUTF8, true, ErrorCodes.NoErrors);
+                    DownloadCompleted(originalDestFileName, true, ErrorCodes.NoErrors);
                 }
             }
             catch (AmazonS3Exception ex)
@@ -2128,10 +2128,10 @@ namespace amazon
                             // A new folder is counted when an object's parent path differs from
                             // the one before it. The count depends on listing order, and the
                             // folder itself is left out.
-                            string tmp = s3Object.Key.Substring(0, s3Object.Key.LastIndexOf('/'));
-                            if (tmp != folderName && tmp != prefix)
+                            string parentPath = s3Object.Key.Substring(0, s3Object.Key.LastIndexOf('/'));
+                            if (parentPath != folderName && parentPath != prefix)
                                 foldersCount++;
-                            folderName = tmp;
+                            folderName = parentPath;
                         }
                     }
 
@@ -2903,11 +2903,11 @@ namespace amazon
         /// </summary>
         string getPrefix(string fileName)
         {
-            string tmp = fileName.Remove(0, fileName.IndexOf('/') + 1);
-            if(tmp.Length != 0 && tmp[tmp.Length - 1] == '/')
-                tmp = tmp.Substring(0, tmp.Length -1);
+            string key = fileName.Remove(0, fileName.IndexOf('/') + 1);
+            if(key.Length != 0 && key[key.Length - 1] == '/')
+                key = key.Substring(0, key.Length -1);
             
-            return tmp;
+            return key;
         }
 
         /// <summary>
@@ -2986,8 +2986,7 @@ namespace amazon
 
         string GetRealPath(string key)
         {
-            string realKey = getPrefix(key);
-            return realKey;
+            return getPrefix(key);
         }
 
         void CloseStream(string streamName)
@@ -3126,18 +3125,18 @@ namespace amazon
         List<FileInformation> List(string bucketName, string prfx, string marker)
         {
             mre.WaitOne();
-            string lims = "prefix=" + Uri.EscapeDataString(prfx);
+            string prefixParam = "prefix=" + Uri.EscapeDataString(prfx);
             HttpWebRequest request = null;
             HttpWebResponse response = null;
-            string fi = lims + (string.IsNullOrEmpty(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
+            string query = prefixParam + (string.IsNullOrEmpty(marker) ? "" : "&marker=" + Uri.EscapeDataString(marker));
 
             string url = GetBucketURL(bucketName);
             // The bucket name is swapped out and back in so the URL can be rebuilt around the
             // query string.
             url = url.Replace(bucketName, "#bucketName#");
 
-            fi += "&max-keys=" + 1000;
-            fi = fi + "&delimiter=" + System.Web.HttpUtility.UrlEncode("/");
+            query += "&max-keys=" + 1000;
+            query = query + "&delimiter=" + System.Web.HttpUtility.UrlEncode("/");
 
             try
             {
@@ -3145,11 +3144,11 @@ namespace amazon
                 // date is close to the server's time.
                 string UTCDateValue = UpdateDate();
                 //Create the request URI
-                Uri uriM = new Uri(url.Replace("#bucketName#", bucketName) + "/?" + fi);
+                Uri uriM = new Uri(url.Replace("#bucketName#", bucketName) + "/?" + query);
                 string path = uriM.ToString();
                 int index = path.IndexOf(".com/") + 5;
                 int length = path.Length - index;
-                string wani = "/" + path.Substring(index, length);
+                string resourcePath = "/" + path.Substring(index, length);
 
                 request = WebRequest.Create(uriM) as HttpWebRequest;
                 if (null != request)
@@ -3284,8 +3283,7 @@ namespace amazon
                 signature.Key = encoding.GetBytes(_secretKey);
                 byte[] messageBytes = encoding.GetBytes(stringToSign);
                 byte[] hashBytes = signature.ComputeHash(messageBytes);
-                string base64 = System.Convert.ToBase64String(hashBytes);
-                return base64;
+                return System.Convert.ToBase64String(hashBytes);
             }
             catch (Exception)
             {
@@ -3310,12 +3308,12 @@ namespace amazon
                             string errResponseText = new StreamReader(errResponseStream).ReadToEnd();
 
                             string awsErrCode = null;
-                            XmlDocument xb = new XmlDocument();
-                            xb.XmlResolver = null;
-                            xb.LoadXml(errResponseText);
+                            XmlDocument xmlDoc = new XmlDocument();
+                            xmlDoc.XmlResolver = null;
+                            xmlDoc.LoadXml(errResponseText);
 
                             #region Errors Handle
-                            XmlNodeList rootNodes = xb.GetElementsByTagName("Code");
+                            XmlNodeList rootNodes = xmlDoc.GetElementsByTagName("Code");
                             if (rootNodes.Count > 0)
                             {
                                 XmlNode rootNode = rootNodes[0];
@@ -3332,7 +3330,7 @@ namespace amazon
                             {
                                 case "InvalidProductToken":
                                 case "RequestTimeTooSkewed":
-                                    rootNodes = xb.GetElementsByTagName("ServerTime");
+                                    rootNodes = xmlDoc.GetElementsByTagName("ServerTime");
                                     if (rootNodes.Count > 0)
                                     {
                                         XmlNode rootNode = rootNodes[0];
@@ -3394,10 +3392,10 @@ namespace amazon
                 else
                     bucketName = fileInfo.FileSource;
 
-                // Anything that is not a file, including folders, is passed on as a bucket.
-                bool isBucket = (fileInfo.FileType != FileInformation.enumFileType.File) ? true : false;
+                // Anything that is not a file, a bucket too, is passed on as a folder.
+                bool isFolder = (fileInfo.FileType != FileInformation.enumFileType.File) ? true : false;
 
-                Amazon.FormMetadataManager metadata = new Amazon.FormMetadataManager(_client, bucketName, fileSource, isBucket, fileInfo.StorageClass);
+                Amazon.FormMetadataManager metadata = new Amazon.FormMetadataManager(_client, bucketName, fileSource, isFolder, fileInfo.StorageClass);
                 metadata.ShowDialog();
             }
             catch
