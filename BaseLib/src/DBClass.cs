@@ -186,40 +186,40 @@ namespace BaseLib
         private string GetSize(long fileSize)
         {
             float f = fileSize;
-            string unit = " Byte";
+            string sizeType = " Byte";
             if (f >= 1024)
             {
                 f /= 1024;
-                unit = " KB";
+                sizeType = " KB";
             }
             else
             {
-                return ((long)(f * 100) / 100f).ToString() + unit;
+                return ((long)(f * 100) / 100f).ToString() + sizeType;
             }
             if (f >= 1024)
             {
                 f /= 1024;
-                unit = " MB";
+                sizeType = " MB";
             }
             else
             {
-                return ((long)(f * 100) / 100f).ToString() + unit;
+                return ((long)(f * 100) / 100f).ToString() + sizeType;
             }
             if (f >= 1024)
             {
                 f /= 1024;
-                unit = " GB";
+                sizeType = " GB";
             }
             else
             {
-                return ((long)(f * 100) / 100f).ToString() + unit;
+                return ((long)(f * 100) / 100f).ToString() + sizeType;
             }
             if (f >= 1024)
             {
                 f /= 1024;
-                unit = " TB";
+                sizeType = " TB";
             }
-            return ((long)(f * 100) / 100f).ToString() + unit;
+            return ((long)(f * 100) / 100f).ToString() + sizeType;
         }
         private string GetDate(string fullDate)
         {

@@ -1920,34 +1920,34 @@ namespace Brasavex
         private string GetSize(long fileSize)
         {
             float size = fileSize;
-            string unit = " Byte";
+            string sizeType = " Byte";
             if (size >= 1024)
             {
                 size /= 1024;
-                unit = " KB";
+                sizeType = " KB";
             }
-            else return (((long)(size * 100)) / 100f) + unit;
+            else return (((long)(size * 100)) / 100f) + sizeType;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                unit = " MB";
+                sizeType = " MB";
             }
-            else return (((long)(size * 100)) / 100f) + unit;
+            else return (((long)(size * 100)) / 100f) + sizeType;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                unit = " GB";
+                sizeType = " GB";
             }
-            else return (((long)(size * 100)) / 100f) + unit;
+            else return (((long)(size * 100)) / 100f) + sizeType;
 
             if (size >= 1024)
             {
                 size /= 1024;
-                unit = " TB";
+                sizeType = " TB";
             }
-            return (((long)(size * 100)) / 100f) + unit;
+            return (((long)(size * 100)) / 100f) + sizeType;
         }
 
         /// <summary>
